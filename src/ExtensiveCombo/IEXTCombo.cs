@@ -1,0 +1,13 @@
+namespace ExtensiveCombo
+{
+    public delegate void CloseComboHandler();
+
+    public interface IEXTCombo
+    {
+        void SetUserInterface();
+
+        CloseComboHandler CloseComboDelegate { get; set; }
+
+        string DisplayText { get; }
+    }
+}
