@@ -75,7 +75,7 @@ namespace PelmeVo
         /// Created eagerly with the instance, so every member can call it without a null check
         /// until Dispose sets it to null.
         /// </summary>
-        private ZalvedorController _zalvedorController = new ZalvedorController();
+        private TobitController _zalvedorController = new TobitController();
 
         public string ActiveConfig
         {
@@ -173,7 +173,7 @@ namespace PelmeVo
             {
                 // Static controller call; unlike the other operations, a failure shows no message
                 // and simply yields false, so an error reads the same as "not yet marked".
-                mailAlreadyMarked = ZalvedorController.CheckMailMark(mail);
+                mailAlreadyMarked = TobitController.CheckMailMark(mail);
             }
             catch (Exception ex)
             {
@@ -297,7 +297,7 @@ namespace PelmeVo
             {
                 // The export name comes back through the out parameter; if the call throws it
                 // stays empty and the empty string is returned after the error box.
-                mailSaved = ZalvedorController.SaveMail(mail, out mExportName);
+                mailSaved = TobitController.SaveMail(mail, out mExportName);
                 Misc.Logger.Debug("TSLFC -> Datei = " + mExportName);
             }
             catch (Exception ex)

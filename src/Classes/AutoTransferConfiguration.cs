@@ -6,7 +6,7 @@ namespace PelmeVo.Classes
   using System.Windows.Forms;
   using System.Xml;
 
-  using PelmeVo.Misc;
+  using static PelmeVo.Classes.Misc;
 
   /// <summary>
   /// AutoTransfer-Configuration
@@ -72,7 +72,7 @@ namespace PelmeVo.Classes
     /// <value>
     /// The tobit archive.
     /// </value>
-    public string TobitArchiveID
+    public string ZalvedorArchiveID
     {
       get
       {
@@ -91,7 +91,7 @@ namespace PelmeVo.Classes
     /// <value>
     /// The tobit archive path.
     /// </value>
-    public string TobitArchivePath
+    public string ZalvedorArchivePath
     {
       get
       {

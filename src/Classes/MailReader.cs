@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Cobra.Common.MailManager.Interfaces;
 using DvApi32;
-using Misc;
+using static PelmeVo.Classes.Misc;
 
 namespace PelmeVo.Classes
 {
@@ -60,7 +60,7 @@ namespace PelmeVo.Classes
         private void SetIsMarked(ref Mail mail, ref Fields fields)
         {
             Field field = fields.Item("SymNumber");
-            mail.IsMarked = field.Value == Configuration.TobitMarker || field.Value == Configuration.TobitNotMarker;
+            mail.IsMarked = field.Value == Misc.Configuration.ZalvedorMarker || field.Value == Misc.Configuration.ZalvedorNotMarker;
             if (field != null && Marshal.IsComObject(field))
             {
                 Marshal.ReleaseComObject(field);

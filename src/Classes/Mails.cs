@@ -57,11 +57,11 @@ namespace PelmeVo.Classes
         {
             try {
                 string text;
-                if (!ZalvedorController.CheckLicense(out text)) {
+                if (!TobitController.CheckLicense(out text)) {
                     MessageBox.Show(text);
                 }
                 else if (this.archive != null) {
-                    string text2 = ZalvedorController.MyMailItemFilterDateTime;
+                    string text2 = TobitController.MyMailItemFilterDateTime;
                     if (!this.from.Equals(DateTime.MinValue)) {
                         text2 += string.Format(" StatusTime=\"{0:MM-dd-yyyy} 00:00:00 - {1:MM-dd-yyyy} 23:59:59\"", this.from, this.to);
                     }

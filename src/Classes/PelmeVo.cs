@@ -12,6 +12,7 @@ namespace PelmeVo.Classes
     {
         Ausgang,
         Eingang,
+        None,
     }
     #endregion
 

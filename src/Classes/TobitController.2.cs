@@ -4,7 +4,7 @@ using DvApi32;
 using Cobra.Common.MailManager.Interfaces;
 using System.IO;
 using System.Collections.Generic;
-using Misc;
+using static PelmeVo.Classes.Misc;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Text;

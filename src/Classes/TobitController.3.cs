@@ -8,13 +8,12 @@ using System.Windows.Forms;
 using Cobra.Common;
 using Cobra.Common.Database.Data;
 using Cobra.Common.Database.Interfaces;
-using Misc;
+using static PelmeVo.Classes.Misc;
 using DevExpress.Xpo;
 using Cobra.Common.UnitOfWorkManagement;
 using Cobra.Common.Database.Schema;
 using System.Threading;
 using Cobra.Common.MailManager.Interfaces;
-using Misc.Config;
 using IDNET.CLASSES.LICENSESERVER;
 
 namespace PelmeVo.Classes
@@ -62,7 +61,7 @@ namespace PelmeVo.Classes
                     fields = (DvApi32.Fields)item.Fields;
 
                     var temp = fields.Item("SymNumber");
-                    temp.Value = _config.TobitMarker;
+                    temp.Value = _config.ZalvedorMarker;
                     ((Mail)mail).IsMarked = true;
 
                     ((DvApi32.IMessageItem2)item).Save(Missing.Value, Missing.Value);

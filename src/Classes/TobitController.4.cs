@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using PelmeVo.Misc;
+using static PelmeVo.Classes.Misc;
 using Microsoft.Win32;
 using DvApi32;
-using DvTypes;
-using ZP.Utility;
-using cobra.Lang;
 
 namespace PelmeVo.Classes
 {

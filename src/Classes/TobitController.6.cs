@@ -1,15 +1,10 @@
-using CodersLab.Windows.Controls.TreeView;
 using Cobra.Common;
-using Cobra.Common.MailManager.Classes;
 using Cobra.Common.MailManager.Interfaces;
 using Cobra.Common.UnitOfWorkManagement;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DvApi32;
 using IDNET.CLASSES;
-using IDTObjects.Core;
-using IDTObjects.DVObjects;
-using IDTObjects.XPO.DVObjects;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -19,31 +14,14 @@ using System.Runtime.InteropServices;
 using System.Runtime.Serialization.Json;
 using System.Threading;
 using System.Windows.Forms;
-using PelmeVo.Misc;
+using static PelmeVo.Classes.Misc;
 using ColorTranslator = System.Drawing.ColorTranslator;
-using Mail = Cobra.Common.MailManager.Classes.Mail;
-using MailAttachment = Cobra.Common.MailManager.Classes.MailAttachment;
 using MessageItem = DvApi32.MessageItem;
 
 namespace PelmeVo.Classes
 {
     public partial class TobitController : IDisposable
     {
-        #region Datamember
-
-        private DvApi32.Account _davidAccount;
-        private Archive _archivTrash;
-        private Thread _newMailInitThread;
-        private Configuration _config;
-        private SynchForm _synchForm;
-
-        #endregion
-
-        #region Properties
-        public IMailBuffer MailBuffer { get; set; }
-
-        #endregion
-
         private void AssignNewMail(Mail mail, Archive archive)
         {
             Logger.Debug("TSLFC -> Bereite Übernahme vor");

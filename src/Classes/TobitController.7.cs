@@ -1,5 +1,5 @@
 using Cobra.Common.Database.Data;
-using Misc;
+using static PelmeVo.Classes.Misc;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,9 +8,6 @@ using System.Linq.Expressions;
 using System.Windows.Forms;
 
 using Message = Cobra.Common.MailManager.Interfaces.IMail;
-using ToBitLink.Mail;
-using Cobra.Common.DataModels;
-using Cobra.Common.DataModels.Impl;
 using Cobra.Common.MailManager.Interfaces;
 using Cobra.Common.UnitOfWorkManagement;
 using System.Collections.Concurrent;
@@ -203,7 +200,7 @@ namespace PelmeVo.Classes
                 }
 
 
-                if (autoConfig.CobraContactType == CobraAddressIntegrateType.ContactReference)
+                if (autoConfig.CobraContactType == CobraContactTyp.Ausgang)
                 {
                     Logger.Debug("TSLFC -> Übernahme als Ausgang");
 

@@ -63,7 +63,7 @@ namespace PelmeVo.Classes
                 Misc.Logger.Debug("TSLFC -> SymNumber: " + i2);
 
                 // Nachricht nur verarbeiten, wenn sie nicht markiert ist, die Status-Bits 32 und 2048 nicht gesetzt sind und der Fehlercode 0 ist
-                if (field2.Value != _config.TobitMarker && field2.Value != _config.TobitNotMarker && (field3.Value & 32) != 32 && (field3.Value & 2048) != 2048 && field.Value == 0)
+                if (field2.Value != _config.ZalvedorMarker && field2.Value != _config.ZalvedorNotMarker && (field3.Value & 32) != 32 && (field3.Value & 2048) != 2048 && field.Value == 0)
                 {
                     // HTML holen, um die Nachricht auf die Neu-Markierung zu prüfen
                     var field5 = fields.Item("HTML");

@@ -17,13 +17,10 @@ using System.Runtime.InteropServices;
 
 
 using Cobra.Common.Database.Schema;
-using Cobra.MailManager;
-using Cobra.MailManager.Data;
 using System.Text;
 
 using System.Linq;
 using Cobra.Common.Database.Data;
-using IDNET.CLASSES.Licensing;
 
 using System.Threading;
 using System.IO;

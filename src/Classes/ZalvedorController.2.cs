@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using DvApi32;
 
 namespace PelmeVo.Classes {
-    public partial class ZalvedorController : IDisposable {
+    public partial class TobitController : IDisposable {
         public MailFolders ReadFolderHirachy(Archives archives,
                                              ref MailFolder parentFolder) {
             var ret = new MailFolders();

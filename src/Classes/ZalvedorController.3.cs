@@ -1,13 +1,6 @@
 using Cobra.Common;
-using CobraCommon.Custom;
 using CodersLab.Windows.Controls;
 using DvApi32;
-using IDNet.CLASSES;
-using IDNet.CLASSES.Entities;
-using IDNet.CLASSES.Entities.Values.DatabaseValues;
-using IDNet.CLASSES.Entities.Values.ExtEntityValues;
-using IDNet.CLASSES.Networking;
-using IDNet.CLASSES.Result;
 using Microsoft.CSharp;
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32;
@@ -23,11 +16,10 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using PelmeVo.Forms;
-using PelmeVo.Helper;
 
 namespace PelmeVo.Classes
 {
-	public partial class ZalvedorController : IDisposable
+	public partial class TobitController : IDisposable
 	{
 		private string GetNewDraft(string addressID, Guid mailGuid, List<string> to, out string text)
 		{

@@ -4,7 +4,6 @@ using Cobra.Common.Logging;
 using Cobra.Common.MailManager;
 using Cobra.Common.MailManager.Interfaces;
 using DvApi32;
-using DvData;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +19,7 @@ using System.Windows.Forms;
 
 namespace PelmeVo.Classes
 {
-    public partial class ZalvedorController : IDisposable
+    public partial class TobitController : IDisposable
     {
         private void ReadArchivesRec(DvApi32.Archive parentArchive, ref HashSet<string> readArchives)
         {
@@ -35,7 +34,7 @@ namespace PelmeVo.Classes
                 if (!readArchives.Contains(currentArchive.ID))
                 {
                     Misc.Logger.Debug("TSLFC -> Notification wird gesetzt");
-                    currentArchive.SetNotification(_notification);
+                    currentArchive.SetNotification(_notification, false);
                     readArchives.Add(currentArchive.ID);
                     _archivesWithNotification.Add(currentArchive.ID);
                     ReadArchivesRec(currentArchive, ref readArchives);
@@ -134,7 +133,9 @@ namespace PelmeVo.Classes
 
         #endregion public Methoden
 
-        public delegate void NewDavidMailsEventHandler(NewDavidMailsEventArgs e);
+        public delegate void NewDavidMailsEventHandler(Mail mail);
+
+        private NewDavidMailsEventHandler bu;
 
         private event NewDavidMailsEventHandler newMail
         {
@@ -255,7 +256,7 @@ namespace PelmeVo.Classes
                     {
                         Misc.Logger.Debug("TSLFC -> Setzte Notification für Ausgang");
                         var outboundArchiv = _davidAccount.GetSpecialArchive(DvApi32.DvArchiveTypes.DvArchivePersonalOut);
-                        outboundArchiv.SetNotification(_notification);
+                        outboundArchiv.SetNotification(_notification, false);
                         _archivesWithNotification.Add(outboundArchiv.ID);
 
                         if (outboundArchiv != null && Marshal.IsComObject(outboundArchiv))

@@ -15,7 +15,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
 using PelmeVo.Classes;
-using PelmeVo.Classes.Misc;
+using static PelmeVo.Classes.Misc;
 using System.ComponentModel;
 using CodersLab.Windows.Controls;
 using IDNET.CLASSES.LICENSESERVER;
@@ -37,7 +37,7 @@ namespace PelmeVo.Config
 		/// every change to the address or port text.
 		/// </summary>
 		private Thread licServerThread;
-		private readonly ZalvedorController zalvedorController;
+		private readonly TobitController zalvedorController;
 		private IContainer components;
 		private TabControl ConfigTabs;
 		private TabPage GeneralTab;
@@ -87,7 +87,7 @@ namespace PelmeVo.Config
 		/// Only stores the collaborators. No control is filled here; that happens in
 		/// SystemConfig_Load once the control is shown.
 		/// </summary>
-		public SystemConfig(ref Configuration config, MailFolders mailFolders, ZalvedorController zalvedorController)
+		public SystemConfig(ref Configuration config, MailFolders mailFolders, TobitController zalvedorController)
 		{
 			InitializeComponent();
 			Logger.Debug("TSLFC => new SystemConfig");

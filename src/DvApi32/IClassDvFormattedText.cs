@@ -37,7 +37,7 @@ namespace DvApi32
 	public interface Field
 	{
 		[DispId(0x10000100)]
-		object Value
+		dynamic Value
 		{
 			[return: MarshalAs(UnmanagedType.Struct)]
 			get;
@@ -66,7 +66,7 @@ namespace DvApi32
 		}
 
 		[DispId(0x10000103)]
-		object Fields
+		dynamic Fields
 		{
 			[return: MarshalAs(UnmanagedType.IDispatch)]
 			get;
@@ -133,7 +133,7 @@ namespace DvApi32
 		MessageItem ItemFromID([In, MarshalAs(UnmanagedType.Struct)] object vID, [In, MarshalAs(UnmanagedType.Struct)] object vSa);
 
 		[DispId(0x1000010C)]
-		object ID
+		dynamic ID
 		{
 			[return: MarshalAs(UnmanagedType.Struct)]
 			get;
