@@ -112,7 +112,7 @@ namespace PelmeVo.Classes
         {
             try
             {
-                if (htmlText.IndexOf(TobitController.MsgAddressidID, StringComparison.OrdinalIgnoreCase) == -1)
+                if (htmlText.IndexOf(TobitController.MsgAddressidHas, StringComparison.OrdinalIgnoreCase) == -1)
                 {
                     mail.AddressID = string.Empty;
                 }

@@ -13,6 +13,7 @@ using DevExpress.Xpo;
 using Cobra.Common.UnitOfWorkManagement;
 using Cobra.Common.Database.Schema;
 using System.Threading;
+using PelmeVo.Forms;
 using Cobra.Common.MailManager.Interfaces;
 using IDNET.CLASSES.LICENSESERVER;
 
@@ -339,7 +340,7 @@ namespace PelmeVo.Classes
                 thread.SetApartmentState(ApartmentState.STA);
                 transferLog.Worker = thread;
                 thread.Start(transferLog);
-                transferLog.Show();
+                transferLog.ShowDialog();
             }
         }
 

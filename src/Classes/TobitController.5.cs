@@ -1,15 +1,9 @@
-using Cobra.Common.CobraConfiguration.Basic;
 using Cobra.Common.Contacts;
-using Cobra.Common.Database.BusinessObjects.Schema;
 using Cobra.Common.Database.Data;
-using Cobra.Common.Database.Extensions;
 using Cobra.Common.Database.Interfaces;
 using Cobra.Common.Database.Schema;
 using Cobra.Common.DocumentManagement.Interfaces;
 using Cobra.Common.GridControls.Interfaces;
-using Cobra.Common.IDNET;
-using Cobra.Common.IDNET.Data;
-using Cobra.Common.IDNET.Data.Enums;
 using Cobra.Common.MailManager;
 using Cobra.Common.MailManager.Interfaces;
 using Cobra.Common.UnitOfWorkManagement;

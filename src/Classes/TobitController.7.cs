@@ -13,6 +13,7 @@ using Cobra.Common.UnitOfWorkManagement;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Microsoft.Win32;
+using PelmeVo.Forms;
 
 
 

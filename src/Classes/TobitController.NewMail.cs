@@ -1,11 +1,62 @@
 using Cobra.Common.Logging;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading;
 using DvApi32;
 namespace PelmeVo.Classes
 {
     public partial class TobitController : IDisposable
     {
+        /// <summary>
+        /// Die bereits wartenden Nachrichten der Archive mit Notification wie neue Nachrichten übernehmen
+        /// </summary>
+        private void InitNewMails()
+        {
+            Misc.Logger.Info("TSLFC -> Übernehme wartende Nachrichten");
+            try
+            {
+                foreach (string archiveID in _archivesWithNotification.ToList())
+                {
+                    Archive archive = _davidAccount.ArchiveFromID(archiveID);
+                    IArchiveNotifyItems items = new WaitingItems(archive.GetArchiveEntries(MyMailItemFilterDateTime));
+                    NewMailFromDavid(ref archive, ref items);
+                }
+            }
+            catch (Exception ex) when (!(ex is ThreadAbortException))
+            {
+                Misc.Logger.Error("TSLFC -> Fehler beim Übernehmen wartender Nachrichten", ex);
+            }
+            Misc.Logger.Info("TSLFC -> Wartende Nachrichten übernommen");
+        }
+
+        /// <summary>
+        /// Die Einträge eines Archivs in der Form, in der der Server neue Nachrichten meldet
+        /// </summary>
+        private class WaitingItems : IArchiveNotifyItems
+        {
+            private readonly List<MessageItem2> _items = new List<MessageItem2>();
+
+            public WaitingItems(MessageItems2 entries)
+            {
+                foreach (MessageItem2 entry in entries)
+                {
+                    _items.Add(entry);
+                }
+            }
+
+            public int GetCount()
+            {
+                return _items.Count;
+            }
+
+            public MessageItem2 GetItem(int index)
+            {
+                return _items[index];
+            }
+        }
+
         public void NewMailFromDavid(ref Archive sourceArchive, ref IArchiveNotifyItems items)
         {
             Misc.Logger.Info("TSLFC -> Übernehme neue Nachrichten aus dem Archiv " + sourceArchive.DisplayName);

@@ -52,6 +52,26 @@ namespace PelmeVo.Classes
         private const string MsgMailGuid = "<MAIL.GUID=#>";
 
         /// <summary>
+        /// Tag, das anzeigt, dass die Nachricht eine cobra-AdressID trägt
+        /// </summary>
+        public const string MsgAddressidHas = "<ADDRESSID.PELMEVO>";
+
+        /// <summary>
+        /// cobra-AdressID platzhalter im mail
+        /// </summary>
+        public const string MsgAddressidID = "<COBRA.ADDRESSID=#>";
+
+        /// <summary>
+        /// Filter für GetArchiveEntries, der die Nachrichten eines Archivs auswählt
+        /// </summary>
+        public static readonly string MyMailItemFilterDateTime = "Type=\"Message\"";
+
+        /// <summary>
+        /// Client for the license server.
+        /// </summary>
+        private static LicenseCheck _licenseCheck;
+
+        /// <summary>
         /// Indicates if the controller class was successfully initialized
         /// </summary>
         private bool _isInitialized = false;

@@ -3,7 +3,6 @@ namespace DvApi32
 	using System.Reflection;
 	using System.Runtime.InteropServices;
 
-	[TypeIdentifier("065025ee-34e0-4172-b215-90e5bb3b1178", "DvApi32.DvArchiveDisplayTypes")]
 	public enum DvArchiveDisplayTypes
 	{
 		DvDisplayAsDefault = 0,
@@ -21,7 +20,6 @@ namespace DvApi32
 		DvDisplayAsSQLAddress = 14,
 	}
 
-	[TypeIdentifier("065025ee-34e0-4172-b215-90e5bb3b1178", "DvApi32.DvArchiveTypes")]
 	public enum DvArchiveTypes
 	{
 		DvArchiveRoot = 0,
@@ -71,7 +69,6 @@ namespace DvApi32
 		DvArchiveJobs = 1000,
 	}
 
-	[TypeIdentifier("065025ee-34e0-4172-b215-90e5bb3b1178", "DvApi32.DvItemFilterBits")]
 	public enum DvItemFilterBits
 	{
 		DvFilterError = 0x00000001,
@@ -128,7 +125,6 @@ namespace DvApi32
 		DvFilterOnlyFax = DvFilterDefault | DvFilterNoVoice | DvFilterNoEMail | DvFilterNoTMail | DvFilterNoAddress | DvFilterNoSms,
 	}
 
-	[TypeIdentifier("065025ee-34e0-4172-b215-90e5bb3b1178", "DvApi32.DvItemTypes")]
 	public enum DvItemTypes
 	{
 		DvUnknownItem = 0,
@@ -146,13 +142,11 @@ namespace DvApi32
 		DvTaskItem = 12,
 	}
 
-	[TypeIdentifier("065025ee-34e0-4172-b215-90e5bb3b1178", "DvApi32.DvLoginOptions")]
 	public enum DvLoginOptions
 	{
 		DvLoginForceAsyncDuplicate = 1,
 	}
 
-	[TypeIdentifier("065025ee-34e0-4172-b215-90e5bb3b1178", "DvApi32.DvMessageSelectionTypes")]
 	public enum DvMessageSelectionTypes
 	{
 		DvMsgSelAuto = 0,
@@ -169,7 +163,6 @@ namespace DvApi32
 		DvMsgSelectionChat = 107,
 	}
 
-	[TypeIdentifier("065025ee-34e0-4172-b215-90e5bb3b1178", "DvApi32.DvTextTypes")]
 	public enum DvTextTypes
 	{
 		DvTextPlain = 1,
@@ -177,7 +170,7 @@ namespace DvApi32
 		DvTextRTF = 3,
 	}
 
-	[ComImport, DefaultMember("Item"), Guid("2B059336-EE52-4273-B79A-6FC1AE82A896"), TypeIdentifier]
+	[ComImport, DefaultMember("Item"), Guid("2B059336-EE52-4273-B79A-6FC1AE82A896")]
 	public interface Fields : System.Collections.IEnumerable
 	{
 		[DispId(0)]
@@ -185,7 +178,7 @@ namespace DvApi32
 		Field Item([In, MarshalAs(UnmanagedType.Struct)] object vIndex);
 	}
 
-	[ComImport, DefaultMember("Item"), Guid("25F60396-803A-467D-9689-017F93AFFA6C"), TypeIdentifier]
+	[ComImport, DefaultMember("Item"), Guid("25F60396-803A-467D-9689-017F93AFFA6C")]
 	public interface Addresses : System.Collections.IEnumerable
 	{
 		[DispId(0)]
@@ -201,7 +194,7 @@ namespace DvApi32
 	}
 
 	#region Document
-	[ComImport, TypeIdentifier, Guid("2929D294-0014-42B3-B55E-5B1E8F9A7A2A")]
+	[ComImport, Guid("2929D294-0014-42B3-B55E-5B1E8F9A7A2A")]
 	public interface Attachment
 	{
 		[DispId(0x10000014)]
@@ -219,7 +212,7 @@ namespace DvApi32
 		}
 	}
 
-	[DefaultMember("Item"), Guid("27D2AB4A-A4D3-4C66-9277-F06C9175387B"), TypeIdentifier, ComImport]
+	[DefaultMember("Item"), Guid("27D2AB4A-A4D3-4C66-9277-F06C9175387B"), ComImport]
 	public interface Attachments : System.Collections.IEnumerable
 	{
 		[DispId(0)]

@@ -5,7 +5,7 @@ namespace DvApi32
 	using System.Reflection;
 	using System.Runtime.InteropServices;
 
-	[ComImport, Guid("2F7DC2CD-552E-4FE1-BF35-E75F4593F455"), TypeIdentifier]
+	[ComImport, Guid("2F7DC2CD-552E-4FE1-BF35-E75F4593F455")]
 	public interface FormattedText
 	{
 		[DispId(0x10000102)]
@@ -33,7 +33,7 @@ namespace DvApi32
 		}
 	}
 	#region Document
-	[ComImport, TypeIdentifier, Guid("2211A2D2-7250-474A-9DE2-6DE1D63D622A")]
+	[ComImport, Guid("2211A2D2-7250-474A-9DE2-6DE1D63D622A")]
 	public interface Field
 	{
 		[DispId(0x10000100)]
@@ -46,7 +46,7 @@ namespace DvApi32
 		}
 	}
 
-	[ComImport, TypeIdentifier, Guid("20F310C8-AD57-4F8C-AE04-15233E09F95B")]
+	[ComImport, Guid("20F310C8-AD57-4F8C-AE04-15233E09F95B")]
 	public interface FaxItem : MessageItem
 	{
 		[DispId(0x1000001A)]
@@ -73,7 +73,7 @@ namespace DvApi32
 		}
 	}
 
-	[ComImport, Guid("2922CA18-433C-4283-8DEC-0F837F116FF2"), TypeIdentifier]
+	[ComImport, Guid("2922CA18-433C-4283-8DEC-0F837F116FF2")]
 	public interface IApplication
 	{
 		[DispId(0x10000103)]
@@ -93,7 +93,7 @@ namespace DvApi32
 	/// <summary>
 	/// The Archives collection contains all subarchives of the archive.
 	/// </summary>
-	[ComImport, DefaultMember("Item"), Guid("21F47F46-F917-4C8A-8879-5BB288162833"), TypeIdentifier]
+	[ComImport, DefaultMember("Item"), Guid("21F47F46-F917-4C8A-8879-5BB288162833")]
 	public interface Archives : System.Collections.IEnumerable
 	{
 		[DispId(0)]
@@ -106,7 +106,7 @@ namespace DvApi32
 		}
 	}
 
-	[Guid("26FCB2F2-C20C-4297-8C93-79E4A6F3072D"), TypeIdentifier, ComImport]
+	[Guid("26FCB2F2-C20C-4297-8C93-79E4A6F3072D"), ComImport]
 	public interface Archive
 	{
 		[DispId(0x10000102)]
