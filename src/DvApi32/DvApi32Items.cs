@@ -17,18 +17,10 @@ namespace DvApi32
 	public interface Account
 	{
 		[DispId(0x10000101)]
-		string ServerName
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-		}
+		string ServerName { [return: MarshalAs(UnmanagedType.BStr)] get; }
 
 		[DispId(0x10000104)]
-		Archive ArchiveRoot
-		{
-			[return: MarshalAs(UnmanagedType.Interface)]
-			get;
-		}
+		Archive ArchiveRoot { [return: MarshalAs(UnmanagedType.Interface)] get; }
 
 		[DispId(0x10000106)]
 		[return: MarshalAs(UnmanagedType.Interface)]
@@ -55,108 +47,50 @@ namespace DvApi32
 	public interface MailItem : MessageItem
 	{
 		[DispId(0x1000001A)]
-		string Subject
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-			[param: In, MarshalAs(UnmanagedType.BStr)]
-			set;
-		}
+		string Subject { [return: MarshalAs(UnmanagedType.BStr)] get; [param: In, MarshalAs(UnmanagedType.BStr)] set; }
 
 		[DispId(0x10000101)]
-		Addresses Recipients
-		{
-			[return: MarshalAs(UnmanagedType.Interface)]
-			get;
-		}
+		Addresses Recipients { [return: MarshalAs(UnmanagedType.Interface)] get; }
 
 		[DispId(0x10000102)]
-		Addresses CC
-		{
-			[return: MarshalAs(UnmanagedType.Interface)]
-			get;
-		}
+		Addresses CC { [return: MarshalAs(UnmanagedType.Interface)] get; }
 
 		[DispId(0x10000103)]
-		Addresses BCC
-		{
-			[return: MarshalAs(UnmanagedType.Interface)]
-			get;
-		}
+		Addresses BCC { [return: MarshalAs(UnmanagedType.Interface)] get; }
 
 		[DispId(0x10000104)]
-		Address From
-		{
-			[return: MarshalAs(UnmanagedType.Interface)]
-			get;
-		}
+		Address From { [return: MarshalAs(UnmanagedType.Interface)] get; }
 
 		[DispId(0x10000105)]
-		FormattedText BodyText
-		{
-			[return: MarshalAs(UnmanagedType.Interface)]
-			get;
-		}
+		FormattedText BodyText { [return: MarshalAs(UnmanagedType.Interface)] get; }
 
 		[DispId(0x10000106)]
-		Attachments Attachments
-		{
-			[return: MarshalAs(UnmanagedType.Interface)]
-			get;
-		}
+		Attachments Attachments { [return: MarshalAs(UnmanagedType.Interface)] get; }
 
 		[DispId(0x10000107)]
-		dynamic StatusTime
-		{
-			[return: MarshalAs(UnmanagedType.Struct)]
-			get;
-		}
+		dynamic StatusTime { [return: MarshalAs(UnmanagedType.Struct)] get; }
 
 		[DispId(0x10000108)]
-		dynamic SendTime
-		{
-			[return: MarshalAs(UnmanagedType.Struct)]
-			get;
-		}
+		dynamic SendTime { [return: MarshalAs(UnmanagedType.Struct)] get; }
 
 		[DispId(0x10000109)]
-		dynamic Fields
-		{
-			[return: MarshalAs(UnmanagedType.IDispatch)]
-			get;
-		}
+		dynamic Fields { [return: MarshalAs(UnmanagedType.IDispatch)] get; }
 	}
 
 	[ComImport, Guid("78EEFA8F-4655-48AB-BE0C-41F5BED0E07C")]
 	public interface VoiceItem : MessageItem
 	{
 		[DispId(0x1000001A)]
-		string Subject
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-		}
+		string Subject { [return: MarshalAs(UnmanagedType.BStr)] get; }
 
 		[DispId(0x10000100)]
-		string To
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-		}
+		string To { [return: MarshalAs(UnmanagedType.BStr)] get; }
 
 		[DispId(0x10000101)]
-		string Caller
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-		}
+		string Caller { [return: MarshalAs(UnmanagedType.BStr)] get; }
 
 		[DispId(0x10000103)]
-		dynamic Fields
-		{
-			[return: MarshalAs(UnmanagedType.IDispatch)]
-			get;
-		}
+		dynamic Fields { [return: MarshalAs(UnmanagedType.IDispatch)] get; }
 	}
 
 	[ComImport, Guid("459D15BA-1863-4E7F-BE9D-D7DA481B427E")]
@@ -224,18 +158,10 @@ namespace DvApi32
 	public interface Address
 	{
 		[DispId(0x10000100)]
-		string EMail
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-		}
+		string EMail { [return: MarshalAs(UnmanagedType.BStr)] get; }
 
 		[DispId(0x10000101)]
-		string SMSNumber
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-		}
+		string SMSNumber { [return: MarshalAs(UnmanagedType.BStr)] get; }
 	}
 	#endregion
 
@@ -244,30 +170,16 @@ namespace DvApi32
 	public interface IMessageItem2
 	{
 		[DispId(0x10000100)]
-		int _ID
-		{
-			get;
-		}
+		int _ID { get; }
 
 		[DispId(0x10000101)]
-		DvItemTypes Type
-		{
-			get;
-		}
+		DvItemTypes Type { get; }
 
 		[DispId(0x1000001A)]
-		string Subject
-		{
-			[return: MarshalAs(UnmanagedType.BStr)]
-			get;
-		}
+		string Subject { [return: MarshalAs(UnmanagedType.BStr)] get; }
 
 		[DispId(0x10000103)]
-		dynamic Fields
-		{
-			[return: MarshalAs(UnmanagedType.IDispatch)]
-			get;
-		}
+		dynamic Fields { [return: MarshalAs(UnmanagedType.IDispatch)] get; }
 
 		[DispId(0x10000010)]
 		void Save([In, Optional, MarshalAs(UnmanagedType.Struct)] object vArchive, [In, Optional, MarshalAs(UnmanagedType.Struct)] object vSelection);
@@ -290,21 +202,13 @@ namespace DvApi32
 	[ComImport, Guid("6018FFD0-B5DD-4E2C-9285-3B6FA7F58A52")]
 	public interface MessageItems
 	{
-		int Count
-		{
-			[DispId(0x60020002)]
-			get;
-		}
+		int Count { [DispId(0x60020002)] get; }
 	}
 
 	[ComImport, Guid("CE1FDE4E-2AAA-4250-A332-FDD5BE77502C")]
 	public interface MessageItems2 : System.Collections.IEnumerable
 	{
-		int Count
-		{
-			[DispId(0x60020002)]
-			get;
-		}
+		int Count { [DispId(0x60020002)] get; }
 	}
 	#endregion
 
