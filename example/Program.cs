@@ -148,7 +148,7 @@ namespace Example
                 while (true)
                 {
                     Thread.Sleep(250);
-                    foreach (var box in Application.OpenForms.Cast<Form>().ToList().Where(f => f.GetType().Name == "MessageBoxForm"))
+                    foreach (var box in Application.OpenForms.Cast<Form>().ToList().Where(f => f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && f.Visible))
                     {
                         if (!seen.ContainsKey(box)) seen[box] = DateTime.Now;
                         if (DateTime.Now - seen[box] > TimeSpan.FromSeconds(2))

@@ -158,7 +158,6 @@ namespace Tests
         {
             using (var plugin = new Plugin("settings-transfer.xml"))
             {
-                Assert.True(Plugin.WaitFor("TSLFC -> Lizenzfehler"));
                 var errors = Plugin.Count("TSLFC -> Lizenzfehler");
                 plugin.Drop("in/projects/000020.001", "Type: EMail\nSubject: Neue Anfrage\nFrom: info@mueller-gmbh.example\nTo: me@example.com\nStatusTime: 2024-03-06 10:00:00\nSendTime: 2024-03-06 10:00:00");
                 Assert.True(Plugin.WaitFor("TSLFC -> Nachricht = Neue Anfrage"));
@@ -172,7 +171,6 @@ namespace Tests
         {
             using (var plugin = new Plugin("settings-transfer.xml"))
             {
-                Assert.True(Plugin.WaitFor("TSLFC -> Lizenzfehler"));
                 plugin.Drop("in/000021.001", "Type: EMail\nSubject: Schon übertragen\nSymNumber: 14\nStatusTime: 2024-03-06 10:00:00\nSendTime: 2024-03-06 10:00:00");
                 plugin.Drop("in/000022.001", "Type: EMail\nSubject: Fehler\nStatus: 2080\nStatusTime: 2024-03-06 10:00:00\nSendTime: 2024-03-06 10:00:00");
                 plugin.Drop("in/000023.001", "Type: EMail\nSubject: Fehlernummer\nErrorNo: 3\nStatusTime: 2024-03-06 10:00:00\nSendTime: 2024-03-06 10:00:00");
@@ -186,7 +184,6 @@ namespace Tests
         {
             using (var plugin = new Plugin("settings-transfer.xml"))
             {
-                Assert.True(Plugin.WaitFor("TSLFC -> Lizenzfehler"));
                 Assert.Contains("TSLFC -> Übernehme wartende Nachrichten", Plugin.Log);
                 Assert.Contains("TSLFC -> Übernehme neue Nachrichten aus dem Archiv in", Plugin.Log);
                 Assert.Contains("TSLFC -> Anzahl neuer Nachrichten = 4", Plugin.Log);
@@ -221,7 +218,6 @@ namespace Tests
         public void DisposeRemovesNotifications()
         {
             var plugin = new Plugin("settings-transfer.xml");
-            Assert.True(Plugin.WaitFor("TSLFC -> Lizenzfehler"));
             plugin.Client.Dispose();
             Assert.Contains("TSLFC -> Anzahl Notifications = 2", Plugin.Log);
             Assert.Null(Misc.Configuration);
@@ -232,10 +228,6 @@ namespace Tests
             plugin.Dispose();
         }
 
-        internal static bool SpinUntil(Func<bool> condition) => SpinWait.SpinUntil(() =>
-        {
-            System.Windows.Forms.Application.DoEvents();
-            return condition();
-        }, 15000);
+        internal static bool SpinUntil(Func<bool> condition) => SpinWait.SpinUntil(condition, 15000);
     }
 }

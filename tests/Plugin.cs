@@ -26,6 +26,7 @@ namespace Tests
     {
         public static readonly string Samples = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/sample"));
         private static readonly StringWriter log = new StringWriter();
+        private static readonly TextWriter writer = TextWriter.Synchronized(log);
         private static readonly List<string> boxes = new List<string>();
 
         public readonly string Store = Path.Combine(Path.GetTempPath(), "tslfc-" + Guid.NewGuid().ToString("N")) + "/";
@@ -37,13 +38,13 @@ namespace Tests
         static Plugin()
         {
             Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
-            Console.SetOut(TextWriter.Synchronized(log));
+            Console.SetOut(writer);
             new Thread(AnswerMessageBoxes) { IsBackground = true }.Start();
         }
 
         public Plugin(string settings = "settings.xml", string client = null, bool available = true)
         {
-            lock (log) log.GetStringBuilder().Clear();
+            lock (writer) log.GetStringBuilder().Clear();
             lock (boxes) boxes.Clear();
             Copy(Path.Combine(Samples, "store"), Store);
             David.DavidServer.Register(Store, client);
@@ -56,11 +57,14 @@ namespace Tests
             Client.MailBuffer = Buffer;
             if (available) Assert.True(Client.IsAvailable);
             if (settings != null) Client.ActiveConfig = File.ReadAllText(Path.Combine(Samples, settings));
+            // The automatic transfer on start runs into the licence check on its own thread; a test goes on once it has
+            // (two threads working on one X display at a time can hang Mono's windows).
+            if (settings == "settings-transfer.xml") Assert.True(WaitFor("TSLFC -> Lizenzfehler"));
         }
 
         public static string Log
         {
-            get { lock (log) return log.ToString(); }
+            get { lock (writer) return log.ToString(); }
         }
 
         public static int MessageBoxes
@@ -79,16 +83,16 @@ namespace Tests
             return file;
         }
 
-        /// <summary>Pumps the UI thread until the log holds the text, or the time is up.</summary>
+        /// <summary>Waits until the log holds the text, or the time is up.</summary>
         public static bool WaitFor(string text, int seconds = 15)
         {
             var end = DateTime.Now.AddSeconds(seconds);
             while (DateTime.Now < end)
             {
                 if (Log.Contains(text)) return true;
-                Application.DoEvents();
                 Thread.Sleep(50);
             }
+            File.WriteAllText("/tmp/tslfc-waitfail-" + DateTime.Now.Ticks + ".log", Log + "\nBOXES " + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + ":" + f.IsHandleCreated + ":" + f.Visible)));
             return Log.Contains(text);
         }
 
@@ -119,10 +123,18 @@ namespace Tests
             while (true)
             {
                 Thread.Sleep(200);
-                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && answered.Add(f)).ToList())
+                foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && f.Visible && !answered.Contains(f)).ToList())
                 {
-                    lock (boxes) boxes.Add(box.Text);
-                    box.BeginInvoke((Action)box.Close);
+                    try
+                    {
+                        box.BeginInvoke((Action)box.Close);
+                        answered.Add(box);
+                        lock (boxes) boxes.Add(box.Text);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // not ready yet: answered on the next round
+                    }
                 }
             }
         }
