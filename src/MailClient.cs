@@ -86,8 +86,8 @@ namespace PelmeVo
                     // If deserialization throws, none of the three references below is changed and
                     // the previous settings stay active; only the error is logged and shown.
                     _configuration = Configuration.Deserialization(value);
-                    _zalvedorController.Configuration = _configuration;
                     Misc.Configuration = _configuration;
+                    _zalvedorController.Configuration = _configuration;
                 }
                 catch (Exception ex)
                 {

@@ -92,7 +92,6 @@ namespace Tests
                 if (Log.Contains(text)) return true;
                 Thread.Sleep(50);
             }
-            File.WriteAllText("/tmp/tslfc-waitfail-" + DateTime.Now.Ticks + ".log", Log + "\nBOXES " + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + ":" + f.IsHandleCreated + ":" + f.Visible)));
             return Log.Contains(text);
         }
 

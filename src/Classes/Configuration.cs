@@ -91,8 +91,6 @@ namespace PelmeVo.Classes
           reader.XmlResolver = null;
 
           config = (Configuration)serializer.ReadObject(reader, true);
-          config.ArchivePathsForAutoTransfer = config.ArchivePathsForAutoTransfer ?? new List<string>();
-          config.AutoTransferConfigurations = config.AutoTransferConfigurations ?? new Dictionary<string, AutoTransferConfiguration>();
         }
         catch (Exception ex)
         {
