@@ -1,6 +1,6 @@
 /*
  * Adapts the CRM's mail-manager interface to an external mail system by forwarding every operation
- * to one ZalvedorController instance and reporting the outcome back to the host. Each public
+ * to one TobitController instance and reporting the outcome back to the host. Each public
  * operation wraps the controller call in a try/catch, logs any exception, and shows an error box
  * whenever the call failed or returned false, so callers receive false, null or an empty string
  * instead of an exception. Settings arrive as a serialized string through ActiveConfig and are

@@ -1,7 +1,7 @@
 /*
  * Holds the settings panel for licence server access, the two message markers, automatic transfer
  * folders and per-folder transfer options. The constructor only stores the shared Configuration,
- * MailFolders and ZalvedorController, and SystemConfig_Load later copies the configuration into the
+ * MailFolders and TobitController, and SystemConfig_Load later copies the configuration into the
  * controls, builds the folder tree and seeds ListTransferFolders with AutoTransferConfiguration
  * items. The checkbox and tree-selection handlers keep that list in step with what is checked, and
  * TransferSave writes the option controls into the selected list item. getConfiguration writes
