@@ -134,8 +134,10 @@ namespace Example
                     timer.Tick += (s, e) => { timer.Stop(); form.Close(); };
                     timer.Start();
                 }
+                string settings = null;
+                form.FormClosing += (s, e) => settings = client.GetConfigFromControl(control);
                 Application.Run(form);
-                Console.WriteLine(client.GetConfigFromControl(control));
+                Console.WriteLine(settings);
             }
         }
 
