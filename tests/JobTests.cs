@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Cobra.Common.MailManager.Interfaces;
+using PelmeVo;
 using PelmeVo.Classes;
 using Xunit;
 
@@ -218,6 +219,10 @@ namespace Tests
         public void DisposeRemovesNotifications()
         {
             var plugin = new Plugin("settings-transfer.xml");
+            var controller = typeof(MailClient).GetField("_zalvedorController", Flags).GetValue(plugin.Client);
+            var notification = (DavidNotification)typeof(TobitController).GetField("_notification", Flags).GetValue(controller);
+            var calls = 0;
+            notification.NewMail += (ref DvApi32.Archive a, ref DvApi32.IArchiveNotifyItems i) => calls++;
             plugin.Client.Dispose();
             Assert.Contains("TSLFC -> Anzahl Notifications = 2", Plugin.Log);
             Assert.Null(Misc.Configuration);
@@ -225,8 +230,11 @@ namespace Tests
             plugin.Drop("in/000030.001", "Type: EMail\nSubject: Nach dem Ende\nStatusTime: 2024-03-06 10:00:00\nSendTime: 2024-03-06 10:00:00");
             Thread.Sleep(1500);
             Assert.Equal(before, Plugin.Count("TSLFC -> Übernehme neue Nachrichten"));
+            Assert.Equal(0, calls);
             plugin.Dispose();
         }
+
+        private const System.Reflection.BindingFlags Flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
 
         internal static bool SpinUntil(Func<bool> condition) => SpinWait.SpinUntil(condition, 15000);
     }

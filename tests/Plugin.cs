@@ -29,6 +29,9 @@ namespace Tests
         private static readonly TextWriter writer = TextWriter.Synchronized(log);
         private static readonly List<string> boxes = new List<string>();
 
+        /// <summary>False while a test answers the message boxes itself.</summary>
+        public static volatile bool AnswerBoxes = true;
+
         public readonly string Store = Path.Combine(Path.GetTempPath(), "tslfc-" + Guid.NewGuid().ToString("N")) + "/";
         public readonly MailManagerControllerBridge Bridge = new MailManagerControllerBridge();
         public readonly MailBuffer Buffer = new MailBuffer();
@@ -122,6 +125,7 @@ namespace Tests
             while (true)
             {
                 Thread.Sleep(200);
+                if (!AnswerBoxes) continue;
                 foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.IsHandleCreated && f.Visible && !answered.Contains(f)).ToList())
                 {
                     try

@@ -50,6 +50,14 @@ namespace Tests
         }
 
         [Fact]
+        public void HtmlBodyIsConvertedOnceItsRenderingHasEnded()
+        {
+            TobitController.ConvertHtmlToTextBody("<HTML><BODY>Hallo <B>Welt</B></BODY></HTML>");
+            // The rendering thread must be done with its event by now, or it fails the whole run.
+            System.Threading.Thread.Sleep(1000);
+        }
+
+        [Fact]
         public void TemplateComesFromTheRegistryWithoutDicCfg()
         {
             const string servers = @"Software\Tobit\Tobit InfoCenter\Servers";

@@ -127,5 +127,41 @@ namespace Tests
                 }
             }
         }
+
+        [Fact]
+        public void DecliningTheTransferIntoANonEmptyArchiveTransfersNothing()
+        {
+            using (var plugin = new Plugin())
+            {
+                var panel = plugin.Client.CreateConfigControl(Config.SystemSettings, string.Empty);
+                using (Show(panel))
+                {
+                    var before = Directory.GetFiles(plugin.Store + "in/", "*.001").Length;
+                    Plugin.AnswerBoxes = false;
+                    var timer = new Timer { Interval = 100 };
+                    timer.Tick += (s, e) =>
+                    {
+                        var chooser = Application.OpenForms.OfType<ChoseAddressArchives>().FirstOrDefault(f => f.Visible);
+                        if (chooser != null)
+                        {
+                            var tree = (CodersLab.Windows.Controls.TreeView)Find<TreeView>(chooser, "TransferAddressFolders");
+                            tree.SelectedNodes.Add(tree.Nodes[plugin.Store + "in/"]);
+                            Find<Button>(chooser, "OK").PerformClick();
+                            return;
+                        }
+                        var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+                        if (box == null) return;
+                        timer.Stop();
+                        box.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick();
+                    };
+                    timer.Start();
+                    try { Find<Button>(panel, "TransferAddresses").PerformClick(); }
+                    finally { Plugin.AnswerBoxes = true; }
+
+                    Assert.Equal(before, Directory.GetFiles(plugin.Store + "in/", "*.001").Length);
+                    Assert.True(panel.IsHandleCreated);
+                }
+            }
+        }
     }
 }

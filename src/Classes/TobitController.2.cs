@@ -340,8 +340,6 @@ namespace PelmeVo.Classes
                                     Logger.Error("TSLFC -> Fehler beim Speichern als EML von David");
                                 }
                                 emlFilename.Clear();
-                                //Freigabe der DVEML-Datei
-                                Marshal.ReleaseComObject(mitem);
                             }
                             catch (AccessViolationException ex)
                             {
@@ -351,13 +349,14 @@ namespace PelmeVo.Classes
                             {
                                 Marshal.ReleaseComObject(mitem);
                                 mitem = null;
+                                mi = null;
                             }
                             break;
-                        case MailType.fax:
                         case MailType.wav:
                             extension = ".wav";
                             _filename = mail.ID;
                             break;
+                        case MailType.fax:
                         case MailType.fax_cvr:
                             extension = ".tif";
                             _filename = mail.ID;

@@ -63,9 +63,9 @@ namespace PelmeVo.Classes
 
                     var temp = fields.Item("SymNumber");
                     temp.Value = _config.ZalvedorMarker;
-                    ((Mail)mail).IsMarked = true;
 
                     ((DvApi32.IMessageItem2)item).Save(Missing.Value, Missing.Value);
+                    ((Mail)mail).IsMarked = true;
                     marked = true;
                     if (temp != null && Marshal.IsComObject(temp))
                     {
@@ -127,7 +127,7 @@ namespace PelmeVo.Classes
                             if (MessageBox.Show("Nicht alle ausgewählten Archive sind leer, sollen die Adressen dennoch übernommen werden?", "Adressübernahme", MessageBoxButtons.YesNo) == DialogResult.No)
                             {
                                 transferLog.SetFinished();
-                                Thread.CurrentThread.Abort();
+                                transferLog.DialogResult = DialogResult.Abort;
                             }
                         }
 
@@ -136,7 +136,7 @@ namespace PelmeVo.Classes
                         foreach (Address address in addresses)
                         {
                             if (transferLog.DialogResult == DialogResult.Abort)
-                                Thread.CurrentThread.Abort();
+                                break;
                             try
                             {
                                 var displayName = string.Empty;

@@ -144,10 +144,10 @@ namespace PelmeVo.Classes
         contend = contend.Remove(0, pos + 4);
         pos = contend.IndexOf("\"");
         var pos2 = contend.IndexOf(" ");
-        if (pos2 >= 0 && pos2 < pos)
+        if (pos2 >= 0 && (pos < 0 || pos2 < pos))
           pos = pos2;
         pos2 = contend.IndexOf(">");
-        if (pos2 >= 0 && pos2 < pos)
+        if (pos2 >= 0 && (pos < 0 || pos2 < pos))
           pos = pos2;
         if (pos >= 1)
         {
@@ -229,7 +229,7 @@ namespace PelmeVo.Classes
         else
         {
           var pos3 = contend.IndexOf(">", pos2);
-          contend = contend.Remove(pos2, pos3 - pos2);
+          contend = contend.Remove(pos2, pos3 - pos2 + 1);
           pos = contend.ToUpper().IndexOf("</BODY");
           if (pos.Equals(-1))
             pos = contend.ToUpper().IndexOf("</HTML>");

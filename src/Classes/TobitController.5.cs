@@ -320,7 +320,7 @@ namespace PelmeVo.Classes
                                     }
                                 });
 
-                            if (autoConfig.CheckBCC)
+                            if (autoConfig.CheckCC)
                                 mail.CC.ForEach(address =>
                                 {
                                     if (!string.IsNullOrWhiteSpace(address) && !messageAddresses.Contains(address))
@@ -453,7 +453,7 @@ namespace PelmeVo.Classes
                     });
                     mythread.SetApartmentState(ApartmentState.STA);
                     mythread.Start();
-                    trigger.WaitOne(Convert.ToInt32(TimeSpan.FromSeconds(10).TotalMilliseconds));
+                    trigger.WaitOne();
                 }
             }
             Cobra.Common.Misc.Logger.Debug("TSLFC -> Text-Body = " + textBody);

@@ -139,7 +139,7 @@ namespace PelmeVo.Classes
                                 {
                                     string entryId = bufferItem.Tag;
                                     var messageItem = _archivTrash.GetArchiveEntryByID(entryId);
-                                    messageItem.Delete();
+                                    messageItem?.Delete();
                                     if (messageItem != null && Marshal.IsComObject(messageItem))
                                     {
                                         Marshal.ReleaseComObject(messageItem);

@@ -153,7 +153,7 @@ namespace PelmeVo.Classes
                             case DvItemTypes.DvLinkItem:
                             default:
                                 Misc.Logger.Info("TSLFC -> Nachricht ignoriert (falscher Typ)");
-                                continue;
+                                break;
                         }
                     }
                     if (field5 != null && Marshal.IsComObject(field5))

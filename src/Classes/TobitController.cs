@@ -114,7 +114,7 @@ namespace PelmeVo.Classes
         /// </summary>
         private Thread _newMailInitThread;
 
-        private SynchForm _synchForm = new SynchForm();
+        private SynchForm _synchForm;
         private MailReader _mailReader = new MailReader();
 
         /// <summary>
@@ -247,6 +247,7 @@ namespace PelmeVo.Classes
                                 // ends a transfer that may still be running before the objects it
                                 // uses are dropped.
                                 _newMailInitThread.Abort();
+                                _newMailInitThread.Join();
                             }
                             _newMailInitThread = null;
                         }
@@ -271,7 +272,6 @@ namespace PelmeVo.Classes
                             // Unsubscribing drops the delegate that points to this instance, so
                             // the notification object no longer calls NewMailFromDavid.
                             _notification.NewMail -= NewMailFromDavid;
-                            _notification = null;
                         }
 
                         MailBuffer = null;
@@ -283,6 +283,7 @@ namespace PelmeVo.Classes
                     // account is needed to look each archive up by ID.
                     RemoveAutoNotifications();
                     _archivesWithNotification = null;
+                    _notification = null;
 
                     if (_david != null && Marshal.IsComObject(_david))
                     {

@@ -270,7 +270,7 @@ namespace PelmeVo.Classes
 					}
 					string[] files4 = Directory.GetFiles(text4, "*.001");
 					mailItem2.Save(_archivTrash, DvMessageSelectionTypes.DvMsgSelEMail);
-					stopwatch.Start();
+					stopwatch.Restart();
 					string[] files5;
 					do
 					{

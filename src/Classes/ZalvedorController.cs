@@ -86,6 +86,7 @@ namespace PelmeVo.Classes
                     catch (Exception exLogin)
                     {
                         Misc.Logger.Error("TSLFC => Fehler beim Login an Zalvedor. Eventuell kein automatischer Login am Zalvedor.", exLogin);
+                        throw;
                     }
 
                     Misc.Logger.Info($"TSLFC -> Anmeldung an Zalvedor = {_davidAccount != null}");
@@ -99,6 +100,7 @@ namespace PelmeVo.Classes
                     Misc.Logger.Debug($"TSLFC -> David-Vorlage = {_davidTemplateFile}");
 
                     result = !string.IsNullOrWhiteSpace(_davidApplication);
+                    _trayIcon?.Dispose();
                     _trayIcon = new NotifyIcon()
                     {
                         Text = "IxnoTo Link for cobra 2018",
