@@ -80,6 +80,21 @@ namespace Tests
         }
 
         [Fact]
+        public void PanelOpensBeforeAnySettings()
+        {
+            using (var plugin = new Plugin(settings: null))
+            {
+                var boxes = Plugin.MessageBoxes;
+                var panel = plugin.Client.CreateConfigControl(Config.SystemSettings, string.Empty);
+                using (Show(panel))
+                {
+                    Assert.Equal(boxes, Plugin.MessageBoxes);
+                    Assert.Contains(Find<ListBox>(panel, "ListTransferFolders").Items.Cast<AutoTransferConfiguration>(), c => c.ZalvedorArchivePath == "E-Mail versand");
+                }
+            }
+        }
+
+        [Fact]
         public void InvalidPortIsRefusedAndReplaced()
         {
             using (var plugin = new Plugin())

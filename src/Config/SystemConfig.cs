@@ -26,9 +26,9 @@ namespace PelmeVo.Config
 	{
 		/// <summary>
 		/// The Configuration this panel edits. getConfiguration writes into it, and it is replaced
-		/// by a new instance when it is null at save time or when loading fails. Because only the
-		/// reference is stored, replacing this field does not change the caller's variable, even
-		/// though the constructor takes it by ref.
+		/// by a new instance when it is null at load or save time or when loading fails. Because
+		/// only the reference is stored, replacing this field does not change the caller's
+		/// variable, even though the constructor takes it by ref.
 		/// </summary>
 		private Configuration configuration;
 		private readonly MailFolders mailFolders;
@@ -1134,6 +1134,11 @@ namespace PelmeVo.Config
                 // Set directly because TransferAutoMoreFolders_CheckedChanged runs only when the
                 // value changes. A configuration value of false would never raise it.
                 TransferAutoFolders.Enabled = TransferAutoMoreFolders.Checked;
+
+                if (configuration == null)
+                {
+                    configuration = new Configuration();
+                }
 
                 //weitere Einstellungen erstellen
                 if (configuration.AutoTransferInbox)
