@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Cobra.Common.MailManager.Interfaces;
 using PelmeVo.Classes;
@@ -90,6 +91,25 @@ namespace Tests
                 {
                     Assert.Equal(boxes, Plugin.MessageBoxes);
                     Assert.Contains(Find<ListBox>(panel, "ListTransferFolders").Items.Cast<AutoTransferConfiguration>(), c => c.ZalvedorArchivePath == "E-Mail versand");
+                }
+            }
+        }
+
+        [Fact]
+        public void PanelOpensOutboxTransferWithoutFolderOptions()
+        {
+            using (var plugin = new Plugin())
+            {
+                var xml = File.ReadAllText(Path.Combine(Plugin.Samples, "settings.xml")).Replace("<AutoTransferOutbox>false", "<AutoTransferOutbox>true");
+                plugin.Client.ActiveConfig = Regex.Replace(xml, "<AutoTransferConfigurations .*</AutoTransferConfigurations>", "<AutoTransferConfigurations i:nil=\"true\" />", RegexOptions.Singleline);
+                Assert.True(Plugin.WaitFor("TSLFC -> Lizenzfehler"));
+                var boxes = Plugin.MessageBoxes;
+                var panel = plugin.Client.CreateConfigControl(Config.SystemSettings, string.Empty);
+                using (Show(panel))
+                {
+                    Assert.Equal(boxes, Plugin.MessageBoxes);
+                    Assert.Equal("Erledigt", Find<ComboBox>(panel, "ZalvedorMarkerChose").Text);
+                    Assert.Contains(Find<ListBox>(panel, "ListTransferFolders").Items.Cast<AutoTransferConfiguration>(), c => c.ZalvedorArchivePath == "Ausgang");
                 }
             }
         }

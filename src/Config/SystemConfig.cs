@@ -1061,6 +1061,17 @@ namespace PelmeVo.Config
 
                 if (configuration != null)
                 {
+                    if (configuration.ArchivePathsForAutoTransfer == null)
+                    {
+                        configuration.ArchivePathsForAutoTransfer = new List<string>();
+                    }
+
+                    if (configuration.AutoTransferConfigurations == null)
+                    {
+                        configuration.AutoTransferConfigurations =
+                                new Dictionary<string, AutoTransferConfiguration>();
+                    }
+
                     // Setting these checkboxes and text boxes raises their handlers here. The
                     // inbox and outbox handlers may add list items, and the address and port boxes
                     // start probe threads.
@@ -1072,17 +1083,6 @@ namespace PelmeVo.Config
                     TransferAutoMoreFolders.Checked = configuration.AutoTransferMoreFolders;
                     LicAddress.Text = configuration.LicServerAddress;
                     LicPort.Text = configuration.LicServerPort.ToString();
-
-                    if (configuration.ArchivePathsForAutoTransfer == null)
-                    {
-                        configuration.ArchivePathsForAutoTransfer = new List<string>();
-                    }
-
-                    if (configuration.AutoTransferConfigurations == null)
-                    {
-                        configuration.AutoTransferConfigurations =
-                                new Dictionary<string, AutoTransferConfiguration>();
-                    }
 
                     // Removes whatever the checkbox handlers above just added, so the list is
                     // built once, in a known order, by the blocks further down.
