@@ -115,6 +115,34 @@ namespace Tests
         }
 
         [Fact]
+        public void SavedFolderOptionsSurviveAnotherFolderChoice()
+        {
+            using (var plugin = new Plugin())
+            {
+                var panel = plugin.Client.CreateConfigControl(Config.SystemSettings, string.Empty);
+                using (Show(panel))
+                {
+                    Find<CheckBox>(panel, "TransferAutoMoreFolders").Checked = true;
+                    Find<TabControl>(panel, "ConfigTabs").SelectedTab = Find<TabPage>(panel, "TransferConfigTab");
+                    var folders = (CodersLab.Windows.Controls.TreeView)Find<TreeView>(panel, "TransferAutoFolders");
+                    var list = Find<ListBox>(panel, "ListTransferFolders");
+                    var saving = "";
+                    foreach (var folder in new[] { "in/", "out/" })
+                    {
+                        list.SelectedIndex = list.Items.Cast<AutoTransferConfiguration>().ToList().FindIndex(c => c.ZalvedorArchiveID == saving);
+                        Find<CheckBox>(panel, "AskBeforeTransfer").Checked = true;
+                        Find<Button>(panel, "TransferSave").PerformClick();
+                        folders.SelectedNodes.Add(folders.Nodes[saving = plugin.Store + folder]);
+                    }
+
+                    var saved = Configuration.Deserialization(plugin.Client.GetConfigFromControl(panel));
+                    Assert.True(saved.AutoTransferConfigurations["E-Mail versand"].AskBeforeTransfer);
+                    Assert.True(saved.AutoTransferConfigurations[plugin.Store + "in/"].AskBeforeTransfer);
+                }
+            }
+        }
+
+        [Fact]
         public void InvalidPortIsRefusedAndReplaced()
         {
             using (var plugin = new Plugin())

@@ -691,12 +691,13 @@ namespace PelmeVo.Config
 		}
 
 		/// <summary>
-		/// Rebuilds ListTransferFolders whenever the tree selection changes. Existing inbox and
-		/// outbox items are taken over as they are, so options already saved on them survive. The
-		/// "E-Mail versand" entry is added next, followed by one item per selected folder.
+		/// Rebuilds ListTransferFolders whenever the tree selection changes. Existing items are
+		/// taken over as they are, so options already saved on them survive. The inbox and outbox
+		/// items come first, then the "E-Mail versand" entry, then one item per selected folder.
 		/// </summary>
 		private void TransferAutoFolders_SelectionsChanged(object sender, EventArgs e)
 		{
+			var listed = ListTransferFolders.Items.Cast<AutoTransferConfiguration>().ToList();
 			//Config updaten
 			if (TransferAutoMoreFolders.Checked && TransferAutoFolders.SelectedNodes.Count > 0)
 			{
@@ -705,8 +706,8 @@ namespace PelmeVo.Config
 				//weitere einstellungen sortieren:
 				AutoTransferConfiguration inbox = null;
 				AutoTransferConfiguration outbox = null;
-				// Only the inbox and outbox items are carried over. If the list holds several
-				// items with the same path, the last one found is kept.
+				// If the list holds several inbox or outbox items with the same path, the last one
+				// found is kept.
 				foreach (AutoTransferConfiguration at in ListTransferFolders.Items)
 				{
 					switch (at.ZalvedorArchivePath)
@@ -736,15 +737,18 @@ namespace PelmeVo.Config
 					!ListTransferFolders.Items.Contains(configuration.AutoTransferConfigurations["E-Mail versand"]))
 				{
 					//Markierung in die Liste eintragen:
-					ListTransferFolders.Items.Add(configuration.AutoTransferConfigurations["E-Mail versand"]);
+					ListTransferFolders.Items.Add(listed.FirstOrDefault(at => at.ZalvedorArchivePath == "E-Mail versand") ??
+						configuration.AutoTransferConfigurations["E-Mail versand"]);
 				}
 
 				//markierte Einträge
 				foreach (TreeNode node in TransferAutoFolders.SelectedNodes)
 				{
-					if (ListTransferFolders.Items.Contains(node))
+					var listedConfig = listed.FirstOrDefault(at => at.ZalvedorArchiveID == node.Name);
+					if (listedConfig != null)
 					{
-						//ist schon in der Liste; weiter
+						//ist schon in der Liste; übernehmen
+						ListTransferFolders.Items.Add(listedConfig);
 						continue;
 					}
 
@@ -806,7 +810,8 @@ namespace PelmeVo.Config
 				if (configuration.AutoTransferConfigurations.ContainsKey("E-Mail versand") &&
 					!ListTransferFolders.Items.Contains(configuration.AutoTransferConfigurations["E-Mail versand"]))
 				{
-					ListTransferFolders.Items.Add(configuration.AutoTransferConfigurations["E-Mail versand"]);
+					ListTransferFolders.Items.Add(listed.FirstOrDefault(at => at.ZalvedorArchivePath == "E-Mail versand") ??
+						configuration.AutoTransferConfigurations["E-Mail versand"]);
 				}
 				//wenn markiert müssen sie wieder in die Liste
 				if (TransferAutoInbox.Checked && inbox != null)
