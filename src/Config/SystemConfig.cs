@@ -563,17 +563,17 @@ namespace PelmeVo.Config
 		}
 
 		/// <summary>
-		/// Runs on the probe thread. The image is set through Invoke when the call comes from that
-		/// thread, because Windows Forms controls may only be changed on the thread that created
-		/// them. A port that does not parse skips the connection attempt and shows the offline
-		/// image.
+		/// Runs on the probe thread with the address and port text read on the panel's thread. The
+		/// image is set through Invoke when the call comes from that thread, because Windows Forms
+		/// controls may only be used on the thread that created them. A port that does not parse
+		/// skips the connection attempt and shows the offline image.
 		/// </summary>
-		private void CheckLicServerConnection()
+		private void CheckLicServerConnection(string address, string portText)
 		{
 			try
 			{
 				var port = 6666;
-				if (int.TryParse(LicPort.Text, out port) && LicenseCheck.checkConnection(LicAddress.Text, port))
+				if (int.TryParse(portText, out port) && LicenseCheck.checkConnection(address, port))
 				{
 					if (LicServerConnected.InvokeRequired)
 					{
@@ -631,7 +631,9 @@ namespace PelmeVo.Config
 				}
 			}
 
-			var threadStart = new ThreadStart(CheckLicServerConnection);
+			var address = LicAddress.Text;
+			var portText = LicPort.Text;
+			var threadStart = new ThreadStart(() => CheckLicServerConnection(address, portText));
 			licServerThread = new Thread(threadStart);
 			licServerThread.Start();
 		}
