@@ -644,14 +644,14 @@ namespace PelmeVo.Config
 		}
 
 		/// <summary>
-		/// Looks up the page at the TabControl's own TabIndex and refills the contact type combo
-		/// only when that page's Name is "TransferConfigTab".
+		/// Looks up the selected page and refills the contact type combo only when that page's
+		/// Name is "TransferConfigTab".
 		/// </summary>
-		private void ConfigTabs_TabIndexChanged(object sender, EventArgs e)
+		private void ConfigTabs_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			if (ConfigTabs.TabIndex >= 0)
+			if (ConfigTabs.SelectedIndex >= 0)
 			{
-				if (ConfigTabs.TabPages[ConfigTabs.TabIndex].Name.Equals("TransferConfigTab"))
+				if (ConfigTabs.TabPages[ConfigTabs.SelectedIndex].Name.Equals("TransferConfigTab"))
 				{
 					FillTransferConfigTab();
 				}
@@ -1495,7 +1495,7 @@ namespace PelmeVo.Config
 			ConfigTabs.SelectedIndex = 0;
 			ConfigTabs.Size = new System.Drawing.Size(663, 428);
 			ConfigTabs.TabIndex = 0;
-			ConfigTabs.TabIndexChanged += ConfigTabs_TabIndexChanged;
+			ConfigTabs.SelectedIndexChanged += ConfigTabs_SelectedIndexChanged;
 			//
 			// GeneralTab
 			//
