@@ -1362,10 +1362,12 @@ namespace PelmeVo.Config
 		/// </summary>
 		private void TransferAddresses_Click(object sender, EventArgs e)
 		{
-			var archiveChoser = new ChoseAddressArchives(mailFolders);
-			if (archiveChoser.ShowDialog() == DialogResult.OK)
+			using (var archiveChoser = new ChoseAddressArchives(mailFolders))
 			{
-				this.zalvedorController.TransferAddresses(archiveChoser.ArchiveIDs);
+				if (archiveChoser.ShowDialog() == DialogResult.OK)
+				{
+					this.zalvedorController.TransferAddresses(archiveChoser.ArchiveIDs);
+				}
 			}
 		}
 
