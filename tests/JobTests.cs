@@ -77,6 +77,10 @@ namespace Tests
                 Assert.Equal("+49 89 7654321", fax.From);
                 Assert.Equal(new[] { "+49 30 1234567" }, fax.To);
 
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                try { Assert.NotNull(plugin.Mail("in/000003.001")); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
                 var voice = plugin.Mail("in/000003.001");
                 Assert.Equal(MailType.VOICE_MAIL, voice.Type);
                 Assert.Equal("+49 171 5550101", voice.From);

@@ -41,7 +41,7 @@ namespace PelmeVo.Classes
 
         public object Clone()
         {
-            var folder = new MailFolder() { Folders = this.Folders, ID = ID, mails = mails, Name = Name, Parent = Parent, Type = Type };
+            var folder = new MailFolder() { Archive = Archive, DisplayName = DisplayName, Folders = this.Folders, ID = ID, mails = mails, Name = Name, Parent = Parent, Type = Type };
             return folder;
           } 
 

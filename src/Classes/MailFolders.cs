@@ -28,7 +28,7 @@ namespace PelmeVo.Classes
                 {
                     foreach (var mailFolder in mailFolders.Values)
                     {
-                        folder = mailFolder.Folders.GetFolderById(id);
+                        folder = mailFolder.Folders?.GetFolderById(id);
                         if (folder != null)
                             break;
                     }
@@ -45,7 +45,7 @@ namespace PelmeVo.Classes
             {
                 foreach (var mailFolder in mailFolders.Values)
                 {
-                    folder = mailFolder.Folders.GetMailFolderByDisplayName(displayName);
+                    folder = mailFolder.Folders?.GetMailFolderByDisplayName(displayName);
                     if (folder != null)
                         break;
                 }

@@ -36,8 +36,8 @@ namespace PelmeVo.Classes
                 Marshal.ReleaseComObject(fields);
                 fields = null;
             }
-            if (mail.SentDateTime.Equals(DateTime.Parse("30.12.1899 00:00:00"))
-                || mail.SentDateTime.Equals(DateTime.Parse("1.1.1970 00:00:00")))
+            if (mail.SentDateTime.Equals(new DateTime(1899, 12, 30))
+                || mail.SentDateTime.Equals(new DateTime(1970, 1, 1)))
             {
                 mail.SentDateTime = mail.CreationDateTime;
             }
@@ -241,7 +241,7 @@ namespace PelmeVo.Classes
             }
             statusTime = mailItem.SendTime;
             mail.SentDateTime = DateTime.Parse(statusTime.ToString());
-            if (mail.SentDateTime.Equals(DateTime.Parse("30.12.1899 00:00:00")))
+            if (mail.SentDateTime.Equals(new DateTime(1899, 12, 30)))
             {
                 mail.SentDateTime = mail.CreationDateTime;
             }
@@ -311,8 +311,8 @@ namespace PelmeVo.Classes
                 Marshal.ReleaseComObject(field);
                 field = null;
             }
-            if (mail.SentDateTime.Equals(DateTime.Parse("30.12.1899 00:00:00"))
-                || mail.SentDateTime.Equals(DateTime.Parse("1.1.1970 00:00:00")))
+            if (mail.SentDateTime.Equals(new DateTime(1899, 12, 30))
+                || mail.SentDateTime.Equals(new DateTime(1970, 1, 1)))
             {
                 mail.SentDateTime = mail.CreationDateTime;
             }

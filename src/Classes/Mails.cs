@@ -101,7 +101,9 @@ namespace PelmeVo.Classes
                             }
                         }
                     }
-                    Marshal.ReleaseComObject(archiveEntries);
+                    if (archiveEntries != null && Marshal.IsComObject(archiveEntries)) {
+                        Marshal.ReleaseComObject(archiveEntries);
+                    }
                 }
             }
             catch (Exception ex) {
