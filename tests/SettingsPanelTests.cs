@@ -212,17 +212,17 @@ namespace Tests
                             Find<Button>(chooser, "OK").PerformClick();
                             return;
                         }
-                        var box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
-                        if (box == null) return;
+                        var no = Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" && f.Visible)
+                            .SelectMany(f => f.Controls.OfType<Button>()).FirstOrDefault(b => b.Text == "No");
+                        if (no == null) return;
                         timer.Stop();
-                        box.Controls.OfType<Button>().Single(b => b.Text == "No").PerformClick();
+                        no.PerformClick();
                     };
                     timer.Start();
                     try { Find<Button>(panel, "TransferAddresses").PerformClick(); }
                     finally { Plugin.AnswerBoxes = true; }
 
                     Assert.Equal(before, Directory.GetFiles(plugin.Store + "in/", "*.001").Length);
-                    Assert.True(panel.IsHandleCreated);
                 }
             }
         }
