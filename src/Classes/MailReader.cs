@@ -479,6 +479,10 @@ namespace PelmeVo.Classes
                 }
                 if (string.IsNullOrWhiteSpace(typeText))
                 {
+                    if (fields != null && Marshal.IsComObject(fields))
+                    {
+                        Marshal.ReleaseComObject(fields);
+                    }
                     return null;
                 }
                 setMsgID(ref result, ref fields);
