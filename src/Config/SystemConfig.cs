@@ -700,6 +700,7 @@ namespace PelmeVo.Config
 		private void TransferAutoFolders_SelectionsChanged(object sender, EventArgs e)
 		{
 			var listed = ListTransferFolders.Items.Cast<AutoTransferConfiguration>().ToList();
+			var listedSent = listed.FirstOrDefault(at => at.ZalvedorArchivePath == "E-Mail versand");
 			//Config updaten
 			if (TransferAutoMoreFolders.Checked && TransferAutoFolders.SelectedNodes.Count > 0)
 			{
@@ -739,7 +740,7 @@ namespace PelmeVo.Config
 					!ListTransferFolders.Items.Contains(configuration.AutoTransferConfigurations["E-Mail versand"]))
 				{
 					//Markierung in die Liste eintragen:
-					ListTransferFolders.Items.Add(listed.FirstOrDefault(at => at.ZalvedorArchivePath == "E-Mail versand") ??
+					ListTransferFolders.Items.Add(listedSent ??
 						configuration.AutoTransferConfigurations["E-Mail versand"]);
 				}
 
@@ -812,7 +813,7 @@ namespace PelmeVo.Config
 				if (configuration.AutoTransferConfigurations.ContainsKey("E-Mail versand") &&
 					!ListTransferFolders.Items.Contains(configuration.AutoTransferConfigurations["E-Mail versand"]))
 				{
-					ListTransferFolders.Items.Add(listed.FirstOrDefault(at => at.ZalvedorArchivePath == "E-Mail versand") ??
+					ListTransferFolders.Items.Add(listedSent ??
 						configuration.AutoTransferConfigurations["E-Mail versand"]);
 				}
 				//wenn markiert müssen sie wieder in die Liste
