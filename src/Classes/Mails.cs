@@ -61,7 +61,7 @@ namespace PelmeVo.Classes
                     MessageBox.Show(text);
                 }
                 else if (this.archive != null) {
-                    string text2 = TobitController.MyMailItemFilterDateTime;
+                    string text2 = TobitController.MessageItemFilter;
                     if (!this.from.Equals(DateTime.MinValue)) {
                         text2 += string.Format(" StatusTime=\"{0:MM-dd-yyyy} 00:00:00 - {1:MM-dd-yyyy} 23:59:59\"", this.from, this.to);
                     }

@@ -20,7 +20,7 @@ namespace PelmeVo.Classes
                 foreach (string archiveID in _archivesWithNotification.ToList())
                 {
                     Archive archive = _davidAccount.ArchiveFromID(archiveID);
-                    IArchiveNotifyItems items = new WaitingItems(archive.GetArchiveEntries(MyMailItemFilterDateTime));
+                    IArchiveNotifyItems items = new WaitingItems(archive.GetArchiveEntries(MessageItemFilter));
                     NewMailFromDavid(ref archive, ref items);
                 }
             }

@@ -64,7 +64,7 @@ namespace PelmeVo.Classes
         /// <summary>
         /// Filter für GetArchiveEntries, der die Nachrichten eines Archivs auswählt
         /// </summary>
-        public static readonly string MyMailItemFilterDateTime = "Type=\"Message\"";
+        public static readonly string MessageItemFilter = "Type=\"Message\"";
 
         /// <summary>
         /// Client for the license server.
