@@ -21,15 +21,15 @@ namespace PelmeVo.Classes
 {
 	public partial class TobitController : IDisposable
 	{
-		private string GetNewDraft(string addressID, Guid mailGuid, List<string> to, out string text)
+		private string GetNewDraft(string addressID, Guid mailGuid, List<string> to, out string htmlBody)
 		{
 			Misc.Logger.Info("TSLFC -> Erstellen eines neuen Entwurfs");
 			Stopwatch stopwatch = new Stopwatch();
-			text = string.Empty;
-			bool flag = string.IsNullOrWhiteSpace(_davidTemplateFile) || !File.Exists(_davidTemplateFile);
-			string text2 = string.Empty;
+			htmlBody = string.Empty;
+			bool createWithoutTemplate = string.IsNullOrWhiteSpace(_davidTemplateFile) || !File.Exists(_davidTemplateFile);
+			string draftID = string.Empty;
 			Misc.Logger.Debug("TSLFC -> Vorlage = " + _davidTemplateFile);
-			if (!flag)
+			if (!createWithoutTemplate)
 			{
 				Misc.Logger.Debug("TSLFC -> Erstellen einer neuen Nachricht aus der Vorlage");
 				Archive archive = _davidAccount.ArchiveFromID(Path.GetDirectoryName(_davidTemplateFile));
@@ -45,22 +45,22 @@ namespace PelmeVo.Classes
 					path += "\\";
 				}
 				Misc.Logger.Debug("TSLFC -> Papierkorb = " + path);
-				string[] files = Directory.GetFiles(path, "*.001");
+				string[] filesBefore = Directory.GetFiles(path, "*.001");
 				messageItem.Move(_archivTrash, false);
 				stopwatch.Start();
-				string[] files2;
+				string[] filesAfterMove;
 				do
 				{
-					files2 = Directory.GetFiles(path, "*.001");
-					if (files.Count().Equals(files2.Count()))
+					filesAfterMove = Directory.GetFiles(path, "*.001");
+					if (filesBefore.Count().Equals(filesAfterMove.Count()))
 					{
 						Thread.Sleep(1000);
 					}
 				}
-				while (files.Count().Equals(files2.Count()) && stopwatch.ElapsedMilliseconds < 30000);
+				while (filesBefore.Count().Equals(filesAfterMove.Count()) && stopwatch.ElapsedMilliseconds < 30000);
 				stopwatch.Reset();
-				string fileToLoad = (from n in files2
-				where !files.Contains(n)
+				string fileToLoad = (from n in filesAfterMove
+				where !filesBefore.Contains(n)
 				select n).FirstOrDefault();
 				Misc.Logger.Debug(string.Format("TSLFC -> Nach dem Kopieren gefundene Datei = {0}", fileToLoad));
 				if (messageItem != null && Marshal.IsComObject(messageItem))
@@ -70,7 +70,7 @@ namespace PelmeVo.Classes
 				}
 				if (!string.IsNullOrWhiteSpace(fileToLoad))
 				{
-					text2 = fileToLoad;
+					draftID = fileToLoad;
 					stopwatch.Start();
 					do
 					{
@@ -96,13 +96,13 @@ namespace PelmeVo.Classes
 					Marshal.FinalReleaseComObject(messageItem);
 					messageItem = null;
 				}
-				flag = string.IsNullOrWhiteSpace(text2);
-				if (!flag)
+				createWithoutTemplate = string.IsNullOrWhiteSpace(draftID);
+				if (!createWithoutTemplate)
 				{
 					Misc.Logger.Debug("TSLFC -> Kopie ändern");
 					try
 					{
-						MailItem mailItem = (MailItem)_archivTrash.ItemFromID(text2, 34);
+						MailItem mailItem = (MailItem)_archivTrash.ItemFromID(draftID, 34);
 						Fields fields = mailItem.Fields;
 						Field field = fields.Item("FileName");
 						Misc.Logger.Debug(string.Format("TSLFC -> Kopie = {0}.001", field.Value));
@@ -117,11 +117,11 @@ namespace PelmeVo.Classes
 							fields = null;
 						}
 						FormattedText bodyText = mailItem.BodyText;
-						string hTMLText = bodyText.HTMLText;
-						IEnumerable<string> cIDs = GetCIDs(hTMLText);
-						PlaceNewLinkTag(ref hTMLText);
-						PlaceCobraAddressID(ref hTMLText, addressID);
-						PlaceMailGuid(ref hTMLText, mailGuid);
+						string htmlText = bodyText.HTMLText;
+						IEnumerable<string> cIDs = GetCIDs(htmlText);
+						PlaceNewLinkTag(ref htmlText);
+						PlaceCobraAddressID(ref htmlText, addressID);
+						PlaceMailGuid(ref htmlText, mailGuid);
 						if (to != null && to.Count > 0)
 						{
 							Addresses recipients = mailItem.Recipients;
@@ -135,7 +135,7 @@ namespace PelmeVo.Classes
 								recipients = null;
 							}
 						}
-						Misc.Logger.Debug("TSLFC -> HTML = " + hTMLText);
+						Misc.Logger.Debug("TSLFC -> HTML = " + htmlText);
 						if (_config.NewMailWithSubject)
 						{
 							mailItem.Subject = "IxnoTo Link for cobra Template";
@@ -144,24 +144,24 @@ namespace PelmeVo.Classes
 						{
 							mailItem.Subject = "";
 						}
-						bodyText.HTMLText = hTMLText;
-						text = hTMLText;
+						bodyText.HTMLText = htmlText;
+						htmlBody = htmlText;
 						Attachments attachments = mailItem.Attachments;
 						dynamic cdoMessage = bodyText;
-						foreach (string item in cIDs)
+						foreach (string cid in cIDs)
 						{
 							try
 							{
 								string fileName = string.Empty;
-								cdoMessage._MapResourceImageEx(item, out fileName);
+								cdoMessage._MapResourceImageEx(cid, out fileName);
 								if (!string.IsNullOrWhiteSpace(fileName))
 								{
-									attachments.Add(fileName, "cid:" + item);
+									attachments.Add(fileName, "cid:" + cid);
 								}
 							}
-							catch (Exception ex2)
+							catch (Exception ex)
 							{
-								Misc.Logger.Error("TSLFC -> Fehler beim übertragen der cids in die neue Vorlage", ex2);
+								Misc.Logger.Error("TSLFC -> Fehler beim übertragen der cids in die neue Vorlage", ex);
 							}
 						}
 						if (cdoMessage != null && Marshal.IsComObject(cdoMessage))
@@ -180,40 +180,40 @@ namespace PelmeVo.Classes
 							bodyText = null;
 						}
 						Misc.Logger.Debug("TSLFC -> Kopie im Papierkorb speichern");
-						files = Directory.GetFiles(path, "*.001");
+						filesBefore = Directory.GetFiles(path, "*.001");
 						mailItem.Save(_archivTrash, DvMessageSelectionTypes.DvMsgSelEMail);
 						stopwatch.Start();
-						string[] files3;
+						string[] filesAfterSave;
 						do
 						{
-							files3 = Directory.GetFiles(path, "*.001");
-							if (files.Count().Equals(files3.Count()))
+							filesAfterSave = Directory.GetFiles(path, "*.001");
+							if (filesBefore.Count().Equals(filesAfterSave.Count()))
 							{
 								Thread.Sleep(1000);
 							}
 						}
-						while (files.Count().Equals(files3.Count()) && stopwatch.ElapsedMilliseconds < 20000);
+						while (filesBefore.Count().Equals(filesAfterSave.Count()) && stopwatch.ElapsedMilliseconds < 20000);
 						stopwatch.Stop();
-						fileToLoad = (from n in files3
-						where !files.Contains(n)
+						fileToLoad = (from n in filesAfterSave
+						where !filesBefore.Contains(n)
 						select n).FirstOrDefault();
 						if (!string.IsNullOrWhiteSpace(fileToLoad))
 						{
-							text2 = fileToLoad;
+							draftID = fileToLoad;
 						}
 						else
 						{
-							text2 = string.Empty;
-							flag = true;
+							draftID = string.Empty;
+							createWithoutTemplate = true;
 						}
 						Misc.Logger.Debug(string.Format("TSLFC -> Kopie im Papierkorb = {0}", fileToLoad));
 						try
 						{
 							mailItem.Delete();
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
-							Misc.Logger.Error("TSLFC -> Fehler beim Löschen der Kopie im Papierkorb", ex3);
+							Misc.Logger.Error("TSLFC -> Fehler beim Löschen der Kopie im Papierkorb", ex);
 						}
 						if (mailItem != null && Marshal.IsComObject(mailItem))
 						{
@@ -221,110 +221,110 @@ namespace PelmeVo.Classes
 							mailItem = null;
 						}
 					}
-					catch (Exception ex4)
+					catch (Exception ex)
 					{
-						Misc.Logger.Error("TSLFC -> Fehler beim Ändern der Kopie der Vorlage", ex4);
-						flag = true;
+						Misc.Logger.Error("TSLFC -> Fehler beim Ändern der Kopie der Vorlage", ex);
+						createWithoutTemplate = true;
 					}
 				}
 			}
-			if (flag)
+			if (createWithoutTemplate)
 			{
 				Misc.Logger.Debug("TSLFC-> Erstellen einer neuen Nachricht ohne Vorlage");
 				try
 				{
-					flag = false;
-					string text3 = _msgNewHTML;
-					MailItem mailItem2 = (MailItem)_archivTrash.NewItem(DvItemTypes.DvEMailItem);
+					createWithoutTemplate = false;
+					string htmlText = _msgNewHTML;
+					MailItem mailItem = (MailItem)_archivTrash.NewItem(DvItemTypes.DvEMailItem);
 					if (_config.NewMailWithSubject)
 					{
-						mailItem2.Subject = "IxnoTo Link for cobra Template";
+						mailItem.Subject = "IxnoTo Link for cobra Template";
 					}
 					else
 					{
-						mailItem2.Subject = "";
+						mailItem.Subject = "";
 					}
-					PlaceNewLinkTag(ref text3);
-					PlaceCobraAddressID(ref text3, addressID);
-					PlaceMailGuid(ref text3, mailGuid);
-					FormattedText bodyText2 = mailItem2.BodyText;
-					bodyText2.HTMLText = text3;
-					text = text3;
+					PlaceNewLinkTag(ref htmlText);
+					PlaceCobraAddressID(ref htmlText, addressID);
+					PlaceMailGuid(ref htmlText, mailGuid);
+					FormattedText bodyText = mailItem.BodyText;
+					bodyText.HTMLText = htmlText;
+					htmlBody = htmlText;
 					if (to != null && to.Count > 0)
 					{
-						Addresses recipients2 = mailItem2.Recipients;
+						Addresses recipients = mailItem.Recipients;
 						to.ForEach(delegate(string f)
 						{
-							recipients2.Add(f, Missing.Value, Missing.Value);
+							recipients.Add(f, Missing.Value, Missing.Value);
 						});
-						if (recipients2 != null && Marshal.IsComObject(recipients2))
+						if (recipients != null && Marshal.IsComObject(recipients))
 						{
-							Marshal.ReleaseComObject(recipients2);
-							recipients2 = null;
+							Marshal.ReleaseComObject(recipients);
+							recipients = null;
 						}
 					}
-					string text4 = _archivTrash.ID;
-					if (!text4.EndsWith("\\"))
+					string path = _archivTrash.ID;
+					if (!path.EndsWith("\\"))
 					{
-						text4 += "\\";
+						path += "\\";
 					}
-					string[] files4 = Directory.GetFiles(text4, "*.001");
-					mailItem2.Save(_archivTrash, DvMessageSelectionTypes.DvMsgSelEMail);
+					string[] filesBefore = Directory.GetFiles(path, "*.001");
+					mailItem.Save(_archivTrash, DvMessageSelectionTypes.DvMsgSelEMail);
 					stopwatch.Restart();
-					string[] files5;
+					string[] filesAfterSave;
 					do
 					{
-						files5 = Directory.GetFiles(text4, "*.001");
+						filesAfterSave = Directory.GetFiles(path, "*.001");
 					}
-					while (files4.Count().Equals(files5.Count()) && stopwatch.ElapsedMilliseconds < 20000);
+					while (filesBefore.Count().Equals(filesAfterSave.Count()) && stopwatch.ElapsedMilliseconds < 20000);
 					stopwatch.Stop();
-					string fileToLoad2 = (from n in files5
-					where !files4.Contains(n)
+					string fileToLoad = (from n in filesAfterSave
+					where !filesBefore.Contains(n)
 					select n).FirstOrDefault();
-					if (!string.IsNullOrWhiteSpace(fileToLoad2))
+					if (!string.IsNullOrWhiteSpace(fileToLoad))
 					{
-						text2 = fileToLoad2;
+						draftID = fileToLoad;
 					}
 					else
 					{
-						text2 = string.Empty;
+						draftID = string.Empty;
 					}
 					try
 					{
-						mailItem2.Delete();
+						mailItem.Delete();
 					}
-					catch (Exception ex5)
+					catch (Exception ex)
 					{
-						Misc.Logger.Error("TSLFC -> Fehler beim Löschen der neuen Nachricht ohne Vorlage aus dem Papierkorb", ex5);
+						Misc.Logger.Error("TSLFC -> Fehler beim Löschen der neuen Nachricht ohne Vorlage aus dem Papierkorb", ex);
 					}
-					if (bodyText2 != null && Marshal.IsComObject(bodyText2))
+					if (bodyText != null && Marshal.IsComObject(bodyText))
 					{
-						Marshal.ReleaseComObject(bodyText2);
-						bodyText2 = null;
+						Marshal.ReleaseComObject(bodyText);
+						bodyText = null;
 					}
-					if (mailItem2 != null && Marshal.IsComObject(mailItem2))
+					if (mailItem != null && Marshal.IsComObject(mailItem))
 					{
-						Marshal.ReleaseComObject(mailItem2);
-						mailItem2 = null;
+						Marshal.ReleaseComObject(mailItem);
+						mailItem = null;
 					}
 				}
-				catch (Exception ex6)
+				catch (Exception ex)
 				{
-					Misc.Logger.Error("TSLFC -> Fehler beim Erstellen einer neuen Nachricht ohne Vorlage", ex6);
-					flag = true;
-					text2 = string.Empty;
+					Misc.Logger.Error("TSLFC -> Fehler beim Erstellen einer neuen Nachricht ohne Vorlage", ex);
+					createWithoutTemplate = true;
+					draftID = string.Empty;
 				}
 			}
-			return text2;
+			return draftID;
 		}
 
 		private void SetInitNewMailText(Archive archive, MessageItem2 messageItem2)
 		{
-			string empty = string.Empty;
+			string balloonText = string.Empty;
 			_trayIcon.BalloonTipTitle = "Zuordnung neuer Nachrichten";
-			empty += $"Archiv: {((archive == null) ? string.Empty : archive.FullPath)}{Environment.NewLine}";
-			empty = empty + "Nachricht: " + ((messageItem2 == null) ? string.Empty : messageItem2.Subject);
-			_trayIcon.BalloonTipText = empty;
+			balloonText += $"Archiv: {((archive == null) ? string.Empty : archive.FullPath)}{Environment.NewLine}";
+			balloonText = balloonText + "Nachricht: " + ((messageItem2 == null) ? string.Empty : messageItem2.Subject);
+			_trayIcon.BalloonTipText = balloonText;
 		}
 	}
 }
