@@ -9,58 +9,57 @@ namespace PelmeVo.Classes {
     public partial class TobitController : IDisposable {
         public MailFolders ReadFolderHirachy(Archives archives,
                                              ref MailFolder parentFolder) {
-            var ret = new MailFolders();
+            var folders = new MailFolders();
 
             for (int i = 0; i < archives.Count; i++) {
-                Archive ach = (Archive)archives.Item(i);
-                if (_readFolders.ContainsKey(ach.ID)) {
-                    MailFolder folder = _readFolders[ach.ID];
+                Archive archive = archives.Item(i);
+                if (_readFolders.ContainsKey(archive.ID)) {
+                    MailFolder folder = _readFolders[archive.ID];
 
-                    if (folder != null && ret[ach.ID] == null) {
-                        ret.AddMailFolder(folder);
+                    if (folder != null && folders[archive.ID] == null) {
+                        folders.AddMailFolder(folder);
                         continue;
                     }
                 }
 
-                MailFolder neuerOrdner = new MailFolder();
-                neuerOrdner.ID = ach.ID;
-                MailFolder folderTmp = neuerOrdner;
-                Misc.Logger.Debug(string.Format("{0} {1} {2}", ach.DisplayName, ach.FullPath, ach.ID));
+                MailFolder newFolder = new MailFolder();
+                newFolder.ID = archive.ID;
+                Misc.Logger.Debug(string.Format("{0} {1} {2}", archive.DisplayName, archive.FullPath, archive.ID));
                 Misc.Logger.Debug("1");
-                folderTmp.Archive = ach;
+                newFolder.Archive = archive;
                 Misc.Logger.Debug("2");
-                folderTmp.DisplayName = ach.DisplayName;
-                if (string.IsNullOrEmpty(folderTmp.DisplayName)) {
-                    folderTmp.DisplayName = "Ordner";
+                newFolder.DisplayName = archive.DisplayName;
+                if (string.IsNullOrEmpty(newFolder.DisplayName)) {
+                    newFolder.DisplayName = "Ordner";
                 }
                 Misc.Logger.Debug("3");
-                folderTmp.Name = ach.DisplayName;
-                if (string.IsNullOrEmpty(folderTmp.Name)) {
-                    folderTmp.Name = "Ordner";
+                newFolder.Name = archive.DisplayName;
+                if (string.IsNullOrEmpty(newFolder.Name)) {
+                    newFolder.Name = "Ordner";
                 }
                 Misc.Logger.Debug("4");
-                folderTmp.Parent = parentFolder;
+                newFolder.Parent = parentFolder;
                 Misc.Logger.Debug("5");
-                switch ((DvArchiveDisplayTypes)ach.DisplayType) {
+                switch (archive.DisplayType) {
                     case DvArchiveDisplayTypes.DvDisplayAsInBox:
-                        folderTmp.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.InBox;
+                        newFolder.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.InBox;
                         break;
                     case DvArchiveDisplayTypes.DvDisplayAsOutBox:
-                        folderTmp.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.OutBox;
+                        newFolder.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.OutBox;
                         break;
                     default:
-                        folderTmp.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.Standardfolder;
+                        newFolder.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.Standardfolder;
                         break;
                 }
                 Misc.Logger.Debug("6");
-                if (folderTmp.ID.Equals(_archivTrash.ID)) {
-                    folderTmp.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.Waste;
+                if (newFolder.ID.Equals(_archivTrash.ID)) {
+                    newFolder.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.Waste;
                 }
                 Misc.Logger.Debug("7");
                 Archive specialArchiv = _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonalDrafts);
                 Misc.Logger.Debug("8");
-                if (folderTmp.ID.Equals(specialArchiv.ID)) {
-                    folderTmp.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.Draft;
+                if (newFolder.ID.Equals(specialArchiv.ID)) {
+                    newFolder.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.Draft;
                 }
                 Misc.Logger.Debug("9");
                 if (specialArchiv != null && Marshal.IsComObject(specialArchiv)) {
@@ -72,8 +71,8 @@ namespace PelmeVo.Classes {
                 specialArchiv =
                     _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonalIn);
                 Misc.Logger.Debug("11");
-                if (folderTmp.ID.Equals(specialArchiv.ID)) {
-                    folderTmp.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.InBox;
+                if (newFolder.ID.Equals(specialArchiv.ID)) {
+                    newFolder.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.InBox;
                 }
                 Misc.Logger.Debug("12");
                 if (specialArchiv != null && Marshal.IsComObject(specialArchiv)) {
@@ -85,8 +84,8 @@ namespace PelmeVo.Classes {
                 specialArchiv =
                     _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonalOut);
                 Misc.Logger.Debug("14");
-                if (folderTmp.ID.Equals(specialArchiv.ID)) {
-                    folderTmp.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.OutBox;
+                if (newFolder.ID.Equals(specialArchiv.ID)) {
+                    newFolder.Type = Cobra.Common.MailManager.Interfaces.MailFolderType.OutBox;
                 }
                 Misc.Logger.Debug("15");
                 if (specialArchiv != null && Marshal.IsComObject(specialArchiv)) {
@@ -95,19 +94,19 @@ namespace PelmeVo.Classes {
                         null;
                 }
                 Misc.Logger.Debug("16");
-                if (!_readFolders.ContainsKey(folderTmp.ID)) {
-                    _readFolders.Add(folderTmp.ID, folderTmp);
+                if (!_readFolders.ContainsKey(newFolder.ID)) {
+                    _readFolders.Add(newFolder.ID, newFolder);
                 }
                 Misc.Logger.Debug("17");
-                ret.AddMailFolder(folderTmp);
+                folders.AddMailFolder(newFolder);
                 Misc.Logger.Debug("18");
-                Archives arc = ach.Archives;
+                Archives subArchives = archive.Archives;
                 Misc.Logger.Debug("19");
-                folderTmp.Folders = ReadFolderHirachy(arc, ref folderTmp);
+                newFolder.Folders = ReadFolderHirachy(subArchives, ref newFolder);
                 Misc.Logger.Debug("20");
-                if (arc != null && Marshal.IsComObject(arc)) {
-                    Marshal.ReleaseComObject(arc);
-                    arc = null;
+                if (subArchives != null && Marshal.IsComObject(subArchives)) {
+                    Marshal.ReleaseComObject(subArchives);
+                    subArchives = null;
                 }
                 Misc.Logger.Debug("21");
             }
@@ -116,9 +115,9 @@ namespace PelmeVo.Classes {
                 archives = null;
             }
             Misc.Logger.Debug("22");
-            ret.Sort();
+            folders.Sort();
             Misc.Logger.Debug("23");
-            return ret;
+            return folders;
         }
 
         private string GetDavidTemplateFile() {
