@@ -24,25 +24,25 @@ namespace PelmeVo.Classes
             {
                 try
                 {
-                    Archive _archPersOut = _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonalOut);
+                    Archive outboxArchive = _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonalOut);
                     // Wenn in der archivesWithNotification nicht enthalten ist, dann wird den Dialog informiert
-                    if (!_archivesWithNotification.Contains(_archPersOut.ID))
+                    if (!_archivesWithNotification.Contains(outboxArchive.ID))
                     {
                         Logger.Debug("TSLFC -> Setzte Notification für Ausgang");
-                        _archPersOut.SetNotification(_notification, false);
-                        _archivesWithNotification.Add(_archPersOut.ID);
+                        outboxArchive.SetNotification(_notification, false);
+                        _archivesWithNotification.Add(outboxArchive.ID);
                     }
-                    if(_archPersOut != null && Marshal.IsComObject(_archPersOut))
+                    if(outboxArchive != null && Marshal.IsComObject(outboxArchive))
                     {
-                        Marshal.ReleaseComObject(_archPersOut);
-                        _archPersOut = null;
+                        Marshal.ReleaseComObject(outboxArchive);
+                        outboxArchive = null;
                     }
                     MessageItem2 mi = _archivTrash.GetArchiveEntryByID(mail.ID);
                     Archive archiv = _davidAccount.ArchiveFromID(Path.GetDirectoryName(mail.ID));
                     if (!string.IsNullOrEmpty(mail.Body))
                     {
                         MailItem mitem = (MailItem)_mailReader.getMessageItemFromMessageItem2(ref mi, ref archiv);
-                        FormattedText text = mitem.BodyText;
+                        FormattedText bodyText = mitem.BodyText;
                         string body = mail.Body;
                         PlaceNewLinkTag(ref body);
                         PlaceCobraAddressID(ref body, mail.AddressID);
@@ -51,14 +51,14 @@ namespace PelmeVo.Classes
                         {
                             PlaceMailGuid(ref body, mailGuid);
                         }
-                        text.HTMLText = body;
+                        bodyText.HTMLText = body;
                         mail.Body = body;
                         mitem.Subject = mail.Subject;
                         mitem.Save();
-                        if (text != null && Marshal.IsComObject(text))
+                        if (bodyText != null && Marshal.IsComObject(bodyText))
                         {
-                            Marshal.FinalReleaseComObject(text);
-                            text = null;
+                            Marshal.FinalReleaseComObject(bodyText);
+                            bodyText = null;
                         }
                         if (mitem != null && Marshal.IsComObject(mitem))
                         {
@@ -169,16 +169,16 @@ namespace PelmeVo.Classes
                         _readFolders = new Dictionary<string, MailFolder>();
                     _readFolders.Clear();
                     Logger.Info("TSLFC -> Alle Archive einlesen");
-                    Archive pArchive;
-                    pArchive = _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonal);
-                    if (pArchive != null)
+                    Archive personalArchive;
+                    personalArchive = _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonal);
+                    if (personalArchive != null)
                     {
                         MailFolder nullFolder = null;
-                        _rootFolder = ReadFolderHirachy(pArchive.Archives, ref nullFolder);
-                        if (pArchive != null && Marshal.IsComObject(pArchive))
+                        _rootFolder = ReadFolderHirachy(personalArchive.Archives, ref nullFolder);
+                        if (personalArchive != null && Marshal.IsComObject(personalArchive))
                         {
-                            Marshal.FinalReleaseComObject(pArchive);
-                            pArchive = null;
+                            Marshal.FinalReleaseComObject(personalArchive);
+                            personalArchive = null;
                         }
                     }
                     else
@@ -310,7 +310,7 @@ namespace PelmeVo.Classes
                 try
                 {
                     string extension = string.Empty;
-                    string _filename = string.Empty;
+                    string sourceFilename = string.Empty;
 
                     //Erstellt eine Instanz auf die Tobit DavidAPI ohne solange zu warten bis David Start/Explorer gestartet wird
                     //Dadurch gehen die Tobit API Operationen wesentlich schneller
@@ -333,7 +333,7 @@ namespace PelmeVo.Classes
                                 {
                                     Logger.Debug("TSLFC -> Nachricht in EML umgewandelt");
                                     Logger.Debug("TSLFC -> Nachricht-Dateiname = " + emlFilename);
-                                    _filename = emlFilename.ToString();
+                                    sourceFilename = emlFilename.ToString();
                                 }
                                 else
                                 {
@@ -354,28 +354,28 @@ namespace PelmeVo.Classes
                             break;
                         case MailType.wav:
                             extension = ".wav";
-                            _filename = mail.ID;
+                            sourceFilename = mail.ID;
                             break;
                         case MailType.fax:
                         case MailType.fax_cvr:
                             extension = ".tif";
-                            _filename = mail.ID;
+                            sourceFilename = mail.ID;
                             break;
                         case MailType.avi:
                             extension = ".avi";
-                            _filename = mail.ID;
+                            sourceFilename = mail.ID;
                             break;
                         default:
                             extension = string.Empty;
-                            _filename = string.Empty;
+                            sourceFilename = string.Empty;
                             break;
                     }
-                    if (!string.IsNullOrWhiteSpace(_filename))
+                    if (!string.IsNullOrWhiteSpace(sourceFilename))
                     {
                         // Neue Datei erzeugen
                         filename = Misc.getNewTempFile(extension);
                         Logger.Debug("TSLFC -> Neuer Dateiname = " + filename);
-                        File.Copy(_filename, filename, true);
+                        File.Copy(sourceFilename, filename, true);
                         WriteTransferRegEntry(mail, filename);
                         retVal = true;
                     }
@@ -422,8 +422,8 @@ namespace PelmeVo.Classes
             bool retVal = false;
             if (mail.GetType().Equals(typeof(Mail)))
             {
-                Mail _mail = (Mail)mail;
-                retVal = _mail.IsMarked;
+                Mail concreteMail = (Mail)mail;
+                retVal = concreteMail.IsMarked;
             }
             Logger.Info("TSLFC -> Markiert = " + retVal);
             return retVal;
