@@ -422,14 +422,14 @@ namespace PelmeVo.Classes
             _notification.NewMail += new DavidNotification.NewDavidMailsEventHandler(NewMailFromDavid);
             // Local set of archive IDs already covered by the inbox or outbox; it is used to skip
             // those IDs when registering the extra folders below.
-            HashSet<string> archives = new HashSet<string>();
+            HashSet<string> coveredArchiveIDs = new HashSet<string>();
             if (_config.AutoTransferInbox)
             {
                 Misc.Logger.Debug("TSLFC -> Setze Notification für Eingang");
                 DvApi32.Archive inboxArchiv = _davidAccount.GetSpecialArchive(DvApi32.DvArchiveTypes.DvArchivePersonalIn);
                 Misc.Logger.Debug("TSLFC -> Notification-Archive = " + inboxArchiv.ID);
                 inboxArchiv.SetNotification(_notification, false);
-                archives.Add(inboxArchiv.ID);
+                coveredArchiveIDs.Add(inboxArchiv.ID);
                 _archivesWithNotification.Add(inboxArchiv.ID);
 
                 if (_config.AutoTransferInboxSubfolders)
@@ -437,7 +437,7 @@ namespace PelmeVo.Classes
                     Misc.Logger.Debug("TSLFC -> Setze Notification für Eingangsunterordner");
                     // The local set is passed by reference and is the same set used below to skip
                     // extra folders that are already covered.
-                    ReadArchivesRec(inboxArchiv, ref archives);
+                    ReadArchivesRec(inboxArchiv, ref coveredArchiveIDs);
                 }
 
                 // Only the wrapper is released; the registration remains on the server and is
@@ -453,11 +453,11 @@ namespace PelmeVo.Classes
                 Misc.Logger.Debug("TSLFC -> Setze Notification für Ausgang");
                 DvApi32.Archive outboxArchiv = _davidAccount.GetSpecialArchive(DvApi32.DvArchiveTypes.DvArchivePersonalOut);
                 outboxArchiv.SetNotification(_notification, false);
-                archives.Add(outboxArchiv.ID);
+                coveredArchiveIDs.Add(outboxArchiv.ID);
                 _archivesWithNotification.Add(outboxArchiv.ID);
                 if (_config.AutoTransferOutboxSubfolders)
                 {
-                    ReadArchivesRec(outboxArchiv, ref archives);
+                    ReadArchivesRec(outboxArchiv, ref coveredArchiveIDs);
                 }
 
                 if (outboxArchiv != null && Marshal.IsComObject(outboxArchiv))
@@ -479,7 +479,7 @@ namespace PelmeVo.Classes
                     {
                         // A folder that is also the inbox or outbox is skipped, so the
                         // notification is not set on it a second time.
-                        if (!archives.Contains(archiv.ID))
+                        if (!coveredArchiveIDs.Contains(archiv.ID))
                         {
                             archiv.SetNotification(_notification, false);
                             _archivesWithNotification.Add(archiv.ID);
