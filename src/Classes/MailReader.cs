@@ -70,11 +70,11 @@ namespace PelmeVo.Classes
 
         private string ReadSRTo(ref Fields fields)
         {
-            string text = string.Empty;
+            string srTo = string.Empty;
             try
             {
                 Field field = fields.Item("SRTo");
-                text = field.Value;
+                srTo = field.Value;
                 if (field != null && Marshal.IsComObject(field))
                 {
                     Marshal.ReleaseComObject(field);
@@ -85,16 +85,16 @@ namespace PelmeVo.Classes
             {
                 Logger.Error("TSLFC -> Fehler beim Auslesen von SRTo", ex);
             }
-            return text;
+            return srTo;
         }
 
         private string ReadRoutingID(ref Fields fields)
         {
-            string text = string.Empty;
+            string routingId = string.Empty;
             try
             {
                 Field field = fields.Item("RoutingID");
-                text = field.Value;
+                routingId = field.Value;
                 if (field != null && Marshal.IsComObject(field))
                 {
                     Marshal.ReleaseComObject(field);
@@ -105,7 +105,7 @@ namespace PelmeVo.Classes
             {
                 Logger.Error("TSLFC -> Fehler beim Lesen der RoutingID", ex);
             }
-            return text;
+            return routingId;
         }
 
         private void SetAddressID(ref Mail mail, string htmlText)
@@ -118,22 +118,22 @@ namespace PelmeVo.Classes
                 }
                 else
                 {
-                    int num = htmlText.IndexOf(TobitController.MsgAddressidID.Substring(0, TobitController.MsgAddressidID.IndexOf("=")), StringComparison.OrdinalIgnoreCase);
-                    if (num == -1)
+                    int tagStart = htmlText.IndexOf(TobitController.MsgAddressidID.Substring(0, TobitController.MsgAddressidID.IndexOf("=")), StringComparison.OrdinalIgnoreCase);
+                    if (tagStart == -1)
                     {
                         mail.AddressID = string.Empty;
                     }
                     else
                     {
-                        int num2 = htmlText.IndexOf(">", num, StringComparison.OrdinalIgnoreCase);
-                        if (num2 == -1)
+                        int tagEnd = htmlText.IndexOf(">", tagStart, StringComparison.OrdinalIgnoreCase);
+                        if (tagEnd == -1)
                         {
                             mail.AddressID = string.Empty;
                         }
                         else
                         {
-                            string text = htmlText.Substring(num, num2 - num + 1);
-                            mail.AddressID = text.Substring(text.IndexOf("=", StringComparison.OrdinalIgnoreCase) + 1, text.IndexOf(">", StringComparison.OrdinalIgnoreCase) - text.IndexOf("=", StringComparison.OrdinalIgnoreCase) - 1);
+                            string tag = htmlText.Substring(tagStart, tagEnd - tagStart + 1);
+                            mail.AddressID = tag.Substring(tag.IndexOf("=", StringComparison.OrdinalIgnoreCase) + 1, tag.IndexOf(">", StringComparison.OrdinalIgnoreCase) - tag.IndexOf("=", StringComparison.OrdinalIgnoreCase) - 1);
                         }
                     }
                 }
@@ -163,7 +163,7 @@ namespace PelmeVo.Classes
                     Marshal.ReleaseComObject(address);
                     address = null;
                 }
-                checked { i++; }
+                i++;
             }
             if (recipients != null && Marshal.IsComObject(recipients))
             {
@@ -179,14 +179,14 @@ namespace PelmeVo.Classes
             int j = 0;
             while (j < recipients.Count)
             {
-                Address address2 = recipients.Item(j);
-                mail.BCC.Add((mail.Type == MailType.MAIL) ? address2.EMail : address2.SMSNumber);
-                if (address2 != null && Marshal.IsComObject(address2))
+                Address address = recipients.Item(j);
+                mail.BCC.Add((mail.Type == MailType.MAIL) ? address.EMail : address.SMSNumber);
+                if (address != null && Marshal.IsComObject(address))
                 {
-                    Marshal.ReleaseComObject(address2);
-                    address2 = null;
+                    Marshal.ReleaseComObject(address);
+                    address = null;
                 }
-                checked { j++; }
+                j++;
             }
             if (recipients != null && Marshal.IsComObject(recipients))
             {
@@ -202,14 +202,14 @@ namespace PelmeVo.Classes
             int k = 0;
             while (k < recipients.Count)
             {
-                Address address3 = recipients.Item(k);
-                mail.CC.Add((mail.Type == MailType.MAIL) ? address3.EMail : address3.SMSNumber);
-                if (address3 != null && Marshal.IsComObject(address3))
+                Address address = recipients.Item(k);
+                mail.CC.Add((mail.Type == MailType.MAIL) ? address.EMail : address.SMSNumber);
+                if (address != null && Marshal.IsComObject(address))
                 {
-                    Marshal.ReleaseComObject(address3);
-                    address3 = null;
+                    Marshal.ReleaseComObject(address);
+                    address = null;
                 }
-                checked { k++; }
+                k++;
             }
             if (recipients != null && Marshal.IsComObject(recipients))
             {
@@ -232,44 +232,44 @@ namespace PelmeVo.Classes
                 bodyText = null;
             }
             mail.Subject = mailItem.Subject;
-            object statusTime = mailItem.StatusTime;
-            mail.CreationDateTime = DateTime.Parse(statusTime.ToString());
-            if (statusTime != null && Marshal.IsComObject(statusTime))
+            object timeValue = mailItem.StatusTime;
+            mail.CreationDateTime = DateTime.Parse(timeValue.ToString());
+            if (timeValue != null && Marshal.IsComObject(timeValue))
             {
-                Marshal.ReleaseComObject(statusTime);
-                statusTime = null;
+                Marshal.ReleaseComObject(timeValue);
+                timeValue = null;
             }
-            statusTime = mailItem.SendTime;
-            mail.SentDateTime = DateTime.Parse(statusTime.ToString());
+            timeValue = mailItem.SendTime;
+            mail.SentDateTime = DateTime.Parse(timeValue.ToString());
             if (mail.SentDateTime.Equals(new DateTime(1899, 12, 30)))
             {
                 mail.SentDateTime = mail.CreationDateTime;
             }
-            if (statusTime != null && Marshal.IsComObject(statusTime))
+            if (timeValue != null && Marshal.IsComObject(timeValue))
             {
-                Marshal.ReleaseComObject(statusTime);
-                statusTime = null;
+                Marshal.ReleaseComObject(timeValue);
+                timeValue = null;
             }
-            Address address4 = mailItem.From;
-            mail.From = address4.EMail;
-            if (address4 != null && Marshal.IsComObject(address4))
+            Address sender = mailItem.From;
+            mail.From = sender.EMail;
+            if (sender != null && Marshal.IsComObject(sender))
             {
-                Marshal.ReleaseComObject(address4);
-                address4 = null;
+                Marshal.ReleaseComObject(sender);
+                sender = null;
             }
-            string folderNameByObjectIDAndType = System.IO.Path.GetDirectoryName(archive.ID);
-            if (!folderNameByObjectIDAndType.EndsWith("\\"))
+            string attachmentFolder = System.IO.Path.GetDirectoryName(archive.ID);
+            if (!attachmentFolder.EndsWith("\\"))
             {
-                folderNameByObjectIDAndType += "\\";
+                attachmentFolder += "\\";
             }
             Attachments attachments = mailItem.Attachments;
-            for (int l = 0; l < attachments.Count; l = checked(l + 1))
+            for (int l = 0; l < attachments.Count; l = l + 1)
             {
                 DvApi32.Attachment attachment = attachments.Item(l);
                 mail.Attachments.Add(new Attachment
                 {
                     Caption = attachment.DisplayName,
-                    FullFileName = folderNameByObjectIDAndType + attachment.FileName
+                    FullFileName = attachmentFolder + attachment.FileName
                 });
                 if (attachment != null && Marshal.IsComObject(attachment))
                 {
@@ -374,8 +374,8 @@ namespace PelmeVo.Classes
             Logger.Debug("TSLFC -> Wandle MessageItem2 in MessageItem um.");
             try
             {
-                int iD = messageItem2._ID;
-                messageItem = (MessageItem)archive.ItemFromID(iD, 34);
+                int itemId = messageItem2._ID;
+                messageItem = archive.ItemFromID(itemId, 34);
                 return messageItem;
             }
             catch (Exception ex)
@@ -391,17 +391,17 @@ namespace PelmeVo.Classes
             Mail result = null;
             if (messageItem2 != null)
             {
-                result = (Mail)new Mail();
+                result = new Mail();
                 Fields fields = messageItem2.Fields;
-                string typeText = string.Empty;
+                string fileExtension = string.Empty;
                 MailItem mailItem = null;
                 switch (messageItem2.Type)
                 {
                     case DvItemTypes.DvFaxItem:
                         Logger.Debug("TSLFC -> Nachrichtentyp = Fax");
-                        typeText = ".tif";
+                        fileExtension = ".tif";
                         result.Type = MailType.FAX;
-                        FaxItem faxItem = (FaxItem)(object)getMessageItemFromMessageItem2(ref messageItem2, ref archive);
+                        FaxItem faxItem = (FaxItem)getMessageItemFromMessageItem2(ref messageItem2, ref archive);
                         setFaxItemData(ref result, ref faxItem);
                         if (faxItem != null && Marshal.IsComObject(faxItem))
                         {
@@ -412,7 +412,7 @@ namespace PelmeVo.Classes
                     case DvItemTypes.DvVoiceItem:
                     case DvItemTypes.DvAudioItem:
                         Logger.Debug("TSLFC -> Nachrichtentyp = Audio");
-                        typeText = ".wav";
+                        fileExtension = ".wav";
                         result.Type = MailType.VOICE_MAIL;
                         VoiceItem voiceItem = (VoiceItem)getMessageItemFromMessageItem2(ref messageItem2, ref archive);
                         setVoiceItemData(ref result, ref voiceItem, ref archive);
@@ -425,7 +425,7 @@ namespace PelmeVo.Classes
                     case DvItemTypes.DvEMailItem:
                     case DvItemTypes.DvTMailItem:
                         Logger.Debug("TSLFC -> Nachrichtentyp = E-Mail oder T-Mail");
-                        typeText = ".eml";
+                        fileExtension = ".eml";
                         result.Type = MailType.MAIL;
                         mailItem = (MailItem)getMessageItemFromMessageItem2(ref messageItem2, ref archive);
                         setMailItemData(ref result, ref mailItem, ref archive);
@@ -437,7 +437,7 @@ namespace PelmeVo.Classes
                         break;
                     case DvItemTypes.DvSMSItem:
                         Logger.Debug("TSLFC -> Nachrichtentyp = SMS");
-                        typeText = ".eml";
+                        fileExtension = ".eml";
                         result.Type = MailType.SMS;
                         mailItem = (MailItem)getMessageItemFromMessageItem2(ref messageItem2, ref archive);
                         setMailItemData(ref result, ref mailItem, ref archive);
@@ -449,7 +449,7 @@ namespace PelmeVo.Classes
                         break;
                     case DvItemTypes.DvVideoItem:
                         Logger.Debug("TSLFC -> Nachrichtentyp = Video");
-                        typeText = ".avi";
+                        fileExtension = ".avi";
                         result.Type = MailType.Video;
                         mailItem = (MailItem)getMessageItemFromMessageItem2(ref messageItem2, ref archive);
                         setMailItemData(ref result, ref mailItem, ref archive);
@@ -462,22 +462,22 @@ namespace PelmeVo.Classes
                 }
                 if (result.To.Count == 0)
                 {
-                    string text = ReadSRTo(ref fields);
-                    if (!string.IsNullOrWhiteSpace(text))
+                    string srTo = ReadSRTo(ref fields);
+                    if (!string.IsNullOrWhiteSpace(srTo))
                     {
-                        result.To.Add(text);
+                        result.To.Add(srTo);
                     }
                 }
 
                 if (result.To.Count == 0)
                 {
-                    string text2 = ReadRoutingID(ref fields);
-                    if (!string.IsNullOrWhiteSpace(text2))
+                    string routingId = ReadRoutingID(ref fields);
+                    if (!string.IsNullOrWhiteSpace(routingId))
                     {
-                        result.To.Add(text2);
+                        result.To.Add(routingId);
                     }
                 }
-                if (string.IsNullOrWhiteSpace(typeText))
+                if (string.IsNullOrWhiteSpace(fileExtension))
                 {
                     if (fields != null && Marshal.IsComObject(fields))
                     {
