@@ -61,11 +61,11 @@ namespace PelmeVo.Classes
                     MessageBox.Show(text);
                 }
                 else if (this.archive != null) {
-                    string text2 = TobitController.MessageItemFilter;
+                    string entryFilter = TobitController.MessageItemFilter;
                     if (!this.from.Equals(DateTime.MinValue)) {
-                        text2 += string.Format(" StatusTime=\"{0:MM-dd-yyyy} 00:00:00 - {1:MM-dd-yyyy} 23:59:59\"", this.from, this.to);
+                        entryFilter += string.Format(" StatusTime=\"{0:MM-dd-yyyy} 00:00:00 - {1:MM-dd-yyyy} 23:59:59\"", this.from, this.to);
                     }
-                    MessageItems2 archiveEntries = this.archive.GetArchiveEntries(text2);
+                    MessageItems2 archiveEntries = this.archive.GetArchiveEntries(entryFilter);
                     if (archiveEntries != null) {
                         MailReader mailReader = new MailReader();
                         Misc.Logger.Debug("TSLFC -> Anzahl E-Mails: " + archiveEntries.Count);
