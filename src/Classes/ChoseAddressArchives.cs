@@ -55,10 +55,10 @@ namespace PelmeVo.Classes
         private void ChoseAddressArchives_Load(object sender, EventArgs e)
         {
             // add the root nodes - the archives
-            foreach (MailFolder archive in this.mailFolders)
+            foreach (MailFolder rootFolder in this.mailFolders)
             {
-                TreeNode archiveNode = this.TransferAddressFolders.Nodes.Add(archive.Archive.ID, archive.Name);
-                this.readMailFolders(archive, archiveNode);
+                TreeNode archiveNode = this.TransferAddressFolders.Nodes.Add(rootFolder.Archive.ID, rootFolder.Name);
+                this.readMailFolders(rootFolder, archiveNode);
             }
         }
 
@@ -69,14 +69,14 @@ namespace PelmeVo.Classes
         /// <param name="parentNode">Parent node.</param>
         private void readMailFolders(MailFolder parentMailFolder, TreeNode parentNode)
         {
-            foreach (MailFolder searchFolder in parentMailFolder.Folders)
+            foreach (MailFolder subfolder in parentMailFolder.Folders)
             {
                 // When a subfolder's archive ID is in readArchives, that subfolder and its whole
                 // subtree are left out of the tree.
-                if (!this.readArchives.Contains(searchFolder.Archive.ID))
+                if (!this.readArchives.Contains(subfolder.Archive.ID))
                 {
-                    TreeNode addressArchiveNode = parentNode.Nodes.Add(searchFolder.Archive.ID, searchFolder.Name);
-                    this.readMailFolders(searchFolder, addressArchiveNode);
+                    TreeNode addressArchiveNode = parentNode.Nodes.Add(subfolder.Archive.ID, subfolder.Name);
+                    this.readMailFolders(subfolder, addressArchiveNode);
                 }
             }
         }
