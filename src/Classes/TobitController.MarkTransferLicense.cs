@@ -61,16 +61,16 @@ namespace PelmeVo.Classes
 
                     fields = (DvApi32.Fields)item.Fields;
 
-                    var temp = fields.Item("SymNumber");
-                    temp.Value = _config.ZalvedorMarker;
+                    var symNumberField = fields.Item("SymNumber");
+                    symNumberField.Value = _config.ZalvedorMarker;
 
-                    ((DvApi32.IMessageItem2)item).Save(Missing.Value, Missing.Value);
+                    item.Save(Missing.Value, Missing.Value);
                     ((Mail)mail).IsMarked = true;
                     marked = true;
-                    if (temp != null && Marshal.IsComObject(temp))
+                    if (symNumberField != null && Marshal.IsComObject(symNumberField))
                     {
-                        Marshal.ReleaseComObject(temp);
-                        temp = null;
+                        Marshal.ReleaseComObject(symNumberField);
+                        symNumberField = null;
                     }
                     if (fields != null && Marshal.IsComObject(fields))
                     {
