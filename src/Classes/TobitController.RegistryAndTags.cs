@@ -25,9 +25,9 @@ namespace PelmeVo.Classes
               {
                 if (subKeyDavid != null)
                 {
-                  var templ = (string)subKeyDavid.GetValue("TemplateFN");
-                  if (!string.IsNullOrWhiteSpace(templ))
-                    templateFn = templ;
+                  var storedTemplateFn = (string)subKeyDavid.GetValue("TemplateFN");
+                  if (!string.IsNullOrWhiteSpace(storedTemplateFn))
+                    templateFn = storedTemplateFn;
                 }
               }
             }
@@ -143,12 +143,12 @@ namespace PelmeVo.Classes
         var pos = contend.IndexOf("cid:");
         contend = contend.Remove(0, pos + 4);
         pos = contend.IndexOf("\"");
-        var pos2 = contend.IndexOf(" ");
-        if (pos2 >= 0 && (pos < 0 || pos2 < pos))
-          pos = pos2;
-        pos2 = contend.IndexOf(">");
-        if (pos2 >= 0 && (pos < 0 || pos2 < pos))
-          pos = pos2;
+        var delimiterPos = contend.IndexOf(" ");
+        if (delimiterPos >= 0 && (pos < 0 || delimiterPos < pos))
+          pos = delimiterPos;
+        delimiterPos = contend.IndexOf(">");
+        if (delimiterPos >= 0 && (pos < 0 || delimiterPos < pos))
+          pos = delimiterPos;
         if (pos >= 1)
         {
           var id = contend.Substring(0, pos);
@@ -215,8 +215,8 @@ namespace PelmeVo.Classes
       }
       else
       {
-        var pos2 = contend.IndexOf(MsgAddressidID.Substring(0, MsgAddressidID.IndexOf("#")));
-        if (pos2 == -1)
+        var idTagStart = contend.IndexOf(MsgAddressidID.Substring(0, MsgAddressidID.IndexOf("#")));
+        if (idTagStart == -1)
         {
           pos = contend.ToUpper().IndexOf("</BODY");
           if (pos.Equals(-1))
@@ -228,8 +228,8 @@ namespace PelmeVo.Classes
         }
         else
         {
-          var pos3 = contend.IndexOf(">", pos2);
-          contend = contend.Remove(pos2, pos3 - pos2 + 1);
+          var idTagEnd = contend.IndexOf(">", idTagStart);
+          contend = contend.Remove(idTagStart, idTagEnd - idTagStart + 1);
           pos = contend.ToUpper().IndexOf("</BODY");
           if (pos.Equals(-1))
             pos = contend.ToUpper().IndexOf("</HTML>");
