@@ -57,8 +57,8 @@ namespace PelmeVo.Classes
             try
             {
                 var archiveEntry = archive.GetArchiveEntryByID(mail.ID);
-                var ref1 = (DvApi32.Fields)archiveEntry.Fields;
-                var htmlField = ref1.Item("HTML");
+                var fields = (DvApi32.Fields)archiveEntry.Fields;
+                var htmlField = fields.Item("HTML");
                 var html = (string)htmlField.Value;
                 if (html.Contains(MsgMailGuid.Substring(0, MsgMailGuid.IndexOf("="))))
                 {
@@ -77,8 +77,8 @@ namespace PelmeVo.Classes
                 }
                 if ((htmlField != null) && Marshal.IsComObject(htmlField))
                     Marshal.ReleaseComObject(htmlField);
-                if ((ref1 != null) && Marshal.IsComObject(ref1))
-                    Marshal.ReleaseComObject(ref1);
+                if ((fields != null) && Marshal.IsComObject(fields))
+                    Marshal.ReleaseComObject(fields);
                 if ((archiveEntry != null) && Marshal.IsComObject(archiveEntry))
                     Marshal.ReleaseComObject(archiveEntry);
             }
@@ -399,11 +399,11 @@ namespace PelmeVo.Classes
 
                         });
                         var cursor = new XPCursor(uow, typeof(Address), filter);
-                        foreach (Address currentCursor in cursor)
+                        foreach (Address foundAddress in cursor)
                         {
-                            Cobra.Common.Misc.Logger.Debug("TSLFC -> cobra-Adresse gefunden = " + currentCursor.CaptionFull);
-                            if (!currentCobraAddresses.Contains(currentCursor))
-                                currentCobraAddresses.Add(currentCursor);
+                            Cobra.Common.Misc.Logger.Debug("TSLFC -> cobra-Adresse gefunden = " + foundAddress.CaptionFull);
+                            if (!currentCobraAddresses.Contains(foundAddress))
+                                currentCobraAddresses.Add(foundAddress);
                         }
 
                         Cobra.Common.Misc.Logger.Debug(
@@ -429,30 +429,30 @@ namespace PelmeVo.Classes
             {
                 if (!string.IsNullOrEmpty(body))
                 {
-                    var mythread = new Thread(delegate (object o)
+                    var converterThread = new Thread(delegate (object o)
                     {
-                        using (var wb = new WebBrowser())
+                        using (var browser = new WebBrowser())
                         {
                             bool drawing = true;
-                            wb.DocumentText = body;
-                            wb.DocumentCompleted += (object O, WebBrowserDocumentCompletedEventArgs E) =>
+                            browser.DocumentText = body;
+                            browser.DocumentCompleted += (object sender, WebBrowserDocumentCompletedEventArgs e) =>
                             {
-                                if (E.Url == wb.Url) { drawing = false; }
+                                if (e.Url == browser.Url) { drawing = false; }
                             };
 
-                            DateTime t = DateTime.Now;
-                            while (drawing && (DateTime.Now <= t.AddSeconds(10)))
+                            DateTime start = DateTime.Now;
+                            while (drawing && (DateTime.Now <= start.AddSeconds(10)))
                                 Application.DoEvents();
 
-                            if (wb.Document != null)
+                            if (browser.Document != null)
                             {
-                                textBody = wb.Document.GetElementsByTagName("HTML")[0].InnerText;
+                                textBody = browser.Document.GetElementsByTagName("HTML")[0].InnerText;
                             }
                         }
                         trigger.Set();
                     });
-                    mythread.SetApartmentState(ApartmentState.STA);
-                    mythread.Start();
+                    converterThread.SetApartmentState(ApartmentState.STA);
+                    converterThread.Start();
                     trigger.WaitOne();
                 }
             }
