@@ -237,38 +237,38 @@ namespace PelmeVo.Classes
         {
             try
             {
-                using (RegistryKey local = Registry.CurrentUser)
+                using (RegistryKey currentUserKey = Registry.CurrentUser)
                 {
-                    using (RegistryKey softwareKey = local.OpenSubKey("Software", true))
+                    using (RegistryKey softwareKey = currentUserKey.OpenSubKey("Software", true))
                     {
                         if (softwareKey != null && !softwareKey.GetValueNames().Contains("dorvorix"))
                             softwareKey.CreateSubKey("dorvorix");
 
                         if (softwareKey != null)
                         {
-                            using (RegistryKey subKey = softwareKey.OpenSubKey("dorvorix", true))
+                            using (RegistryKey companyKey = softwareKey.OpenSubKey("dorvorix", true))
                             {
-                                if (subKey != null && !subKey.GetValueNames().Contains("cobra Link for IxnoTo"))
-                                    subKey.CreateSubKey("cobra Link for IxnoTo");
+                                if (companyKey != null && !companyKey.GetValueNames().Contains("cobra Link for IxnoTo"))
+                                    companyKey.CreateSubKey("cobra Link for IxnoTo");
 
-                                if (subKey != null)
+                                if (companyKey != null)
                                 {
-                                    using (RegistryKey subsubKey = subKey.OpenSubKey("cobra Link for IxnoTo", true))
+                                    using (RegistryKey productKey = companyKey.OpenSubKey("cobra Link for IxnoTo", true))
                                     {
-                                        if (subsubKey != null && !subsubKey.GetValueNames().Contains("2018"))
-                                            subsubKey.CreateSubKey("2018");
+                                        if (productKey != null && !productKey.GetValueNames().Contains("2018"))
+                                            productKey.CreateSubKey("2018");
 
-                                        if (subsubKey != null)
+                                        if (productKey != null)
                                         {
-                                            using (RegistryKey subsubsubKey = subsubKey.OpenSubKey("2018", true))
+                                            using (RegistryKey versionKey = productKey.OpenSubKey("2018", true))
                                             {
-                                                if (subsubsubKey != null)
+                                                if (versionKey != null)
                                                 {
                                                     string type;
 
-                                                    subsubsubKey.SetValue("Mailfile", Path.GetFileName(filename), RegistryValueKind.String);
-                                                    subsubsubKey.SetValue("Subject", mail.Subject, RegistryValueKind.String);
-                                                    subsubsubKey.SetValue("Date", mail.SentDateTime.Equals(mail.CreationDateTime) ? mail.CreationDateTime.ToString() : mail.SentDateTime.ToString(), RegistryValueKind.String);
+                                                    versionKey.SetValue("Mailfile", Path.GetFileName(filename), RegistryValueKind.String);
+                                                    versionKey.SetValue("Subject", mail.Subject, RegistryValueKind.String);
+                                                    versionKey.SetValue("Date", mail.SentDateTime.Equals(mail.CreationDateTime) ? mail.CreationDateTime.ToString() : mail.SentDateTime.ToString(), RegistryValueKind.String);
                                                     switch (mail.Type)
                                                     {
                                                         case MailType.Fax:
@@ -288,17 +288,17 @@ namespace PelmeVo.Classes
                                                             type = string.Empty;
                                                             break;
                                                     }
-                                                    subsubsubKey.SetValue("CommType", type, RegistryValueKind.String);
+                                                    versionKey.SetValue("CommType", type, RegistryValueKind.String);
 
-                                                    subsubsubKey.Close();
+                                                    versionKey.Close();
                                                 }
                                             }
 
-                                            subsubKey.Close();
+                                            productKey.Close();
                                         }
                                     }
 
-                                    subKey.Close();
+                                    companyKey.Close();
                                 }
                             }
 
@@ -306,7 +306,7 @@ namespace PelmeVo.Classes
                         }
                     }
 
-                    local.Close();
+                    currentUserKey.Close();
                 }
             }
             catch (Exception exc)
