@@ -65,71 +65,71 @@ namespace PelmeVo.Classes
 
             for (int i = 0; i < items.GetCount(); i++)
             {
-                var mi2 = items.GetItem(i);
-                var afields = (Fields)mi2.Fields;
+                var messageItem = items.GetItem(i);
+                var entryFields = (Fields)messageItem.Fields;
 
-                var ffield = afields.Item("FileName");                    
-                string ffilename = ffield.Value + ".001";  // Append 3-digit extension      
+                var entryFileNameField = entryFields.Item("FileName");                    
+                string messageFileName = entryFileNameField.Value + ".001";  // Append 3-digit extension      
 
-                if (ffield != null && System.Runtime.InteropServices.Marshal.IsComObject(ffield))
+                if (entryFileNameField != null && Marshal.IsComObject(entryFileNameField))
                 {
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(ffield);
-                    ffield = null;
+                    Marshal.FinalReleaseComObject(entryFileNameField);
+                    entryFileNameField = null;
                 }
-                if (afields != null && System.Runtime.InteropServices.Marshal.IsComObject(afields))
+                if (entryFields != null && Marshal.IsComObject(entryFields))
                 {
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(afields);
-                    afields = null;
+                    Marshal.FinalReleaseComObject(entryFields);
+                    entryFields = null;
                 }
-                if (mi2 != null && System.Runtime.InteropServices.Marshal.IsComObject(mi2))
+                if (messageItem != null && Marshal.IsComObject(messageItem))
                 {
-                    System.Runtime.InteropServices.Marshal.FinalReleaseComObject(mi2);
-                    mi2 = null;
+                    Marshal.FinalReleaseComObject(messageItem);
+                    messageItem = null;
                 }
 
                 // Nachrichtenobjekt holen
-                mi2 = sourceArchive.GetArchiveEntryByID(ffilename);
-                var fields = (Fields)mi2.Fields;
+                messageItem = sourceArchive.GetArchiveEntryByID(messageFileName);
+                var fields = (Fields)messageItem.Fields;
 
                 Misc.Logger.Info("TSLFC -> Nachricht " + (i + 1));
-                Misc.Logger.Info("TSLFC -> Nachricht = " + mi2.Subject);
+                Misc.Logger.Info("TSLFC -> Nachricht = " + messageItem.Subject);
 
                 // Für das Debug-Log die Header-Infos holen (Status, ErrorNo, SymNumber)
-                var field4 = fields.Item("FileName");
-                Misc.Logger.Debug(string.Format("TSLFC -> Nachricht = {0}.001", field4.Value));
-                if (field4 != null && Marshal.IsComObject(field4))
+                var fileNameField = fields.Item("FileName");
+                Misc.Logger.Debug(string.Format("TSLFC -> Nachricht = {0}.001", fileNameField.Value));
+                if (fileNameField != null && Marshal.IsComObject(fileNameField))
                 {
-                    Marshal.ReleaseComObject(field4);
-                    field4 = null;
+                    Marshal.ReleaseComObject(fileNameField);
+                    fileNameField = null;
                 }
 
-                var field3 = fields.Item("Status");
-                var field = fields.Item("ErrorNo");
-                var field2 = fields.Item("SymNumber");
-                int i2 = field3.Value;
-                Misc.Logger.Debug("TSLFC -> Status: " + i2);
-                i2 = field.Value;
-                Misc.Logger.Debug("TSLFC -> ErrorNo: " + i2);
-                i2 = field2.Value;
-                Misc.Logger.Debug("TSLFC -> SymNumber: " + i2);
+                var statusField = fields.Item("Status");
+                var errorNoField = fields.Item("ErrorNo");
+                var symNumberField = fields.Item("SymNumber");
+                int headerValue = statusField.Value;
+                Misc.Logger.Debug("TSLFC -> Status: " + headerValue);
+                headerValue = errorNoField.Value;
+                Misc.Logger.Debug("TSLFC -> ErrorNo: " + headerValue);
+                headerValue = symNumberField.Value;
+                Misc.Logger.Debug("TSLFC -> SymNumber: " + headerValue);
 
                 // Nachricht nur verarbeiten, wenn sie nicht markiert ist, die Status-Bits 32 und 2048 nicht gesetzt sind und der Fehlercode 0 ist
-                if (field2.Value != _config.ZalvedorMarker && field2.Value != _config.ZalvedorNotMarker && (field3.Value & 32) != 32 && (field3.Value & 2048) != 2048 && field.Value == 0)
+                if (symNumberField.Value != _config.ZalvedorMarker && symNumberField.Value != _config.ZalvedorNotMarker && (statusField.Value & 32) != 32 && (statusField.Value & 2048) != 2048 && errorNoField.Value == 0)
                 {
                     // HTML holen, um die Nachricht auf die Neu-Markierung zu prüfen
-                    var field5 = fields.Item("HTML");
-                    string html = field5.Value;
-                    bool bcontainsMarker = html.IndexOf(MsgNewTag, StringComparison.OrdinalIgnoreCase) != -1;
-                    Archive archive = _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonalOut);
-                    bool flag = sourceArchive.ID.Equals(archive.ID);
-                    if (archive != null && Marshal.IsComObject(archive))
+                    var htmlField = fields.Item("HTML");
+                    string html = htmlField.Value;
+                    bool containsNewTag = html.IndexOf(MsgNewTag, StringComparison.OrdinalIgnoreCase) != -1;
+                    Archive outboxArchive = _davidAccount.GetSpecialArchive(DvArchiveTypes.DvArchivePersonalOut);
+                    bool isOutboxArchive = sourceArchive.ID.Equals(outboxArchive.ID);
+                    if (outboxArchive != null && Marshal.IsComObject(outboxArchive))
                     {
-                        Marshal.FinalReleaseComObject(archive);
-                        archive = null;
+                        Marshal.FinalReleaseComObject(outboxArchive);
+                        outboxArchive = null;
                     }
-                    if (_config.AutoTransferOutbox || bcontainsMarker || !flag)
+                    if (_config.AutoTransferOutbox || containsNewTag || !isOutboxArchive)
                     {
-                        switch (mi2.Type)
+                        switch (messageItem.Type)
                         {
                             case DvItemTypes.DvEMailItem:
                             case DvItemTypes.DvFaxItem:
@@ -139,8 +139,8 @@ namespace PelmeVo.Classes
                             case DvItemTypes.DvVideoItem:
                             case DvItemTypes.DvAudioItem:
                                 Misc.Logger.Info("TSLFC -> Nachricht wird eingelesen");
-                                SetInitNewMailText(sourceArchive, mi2);
-                                var mailFromTobit = _mailReader.CreateFromMessageItem2(mi2, ref sourceArchive);
+                                SetInitNewMailText(sourceArchive, messageItem);
+                                var mailFromTobit = _mailReader.CreateFromMessageItem2(messageItem, ref sourceArchive);
                                 if (mailFromTobit != null)
                                 {
                                     Misc.Logger.Info("TSLFC -> Nachricht wird an cobra übergeben");
@@ -156,10 +156,10 @@ namespace PelmeVo.Classes
                                 break;
                         }
                     }
-                    if (field5 != null && Marshal.IsComObject(field5))
+                    if (htmlField != null && Marshal.IsComObject(htmlField))
                     {
-                        Marshal.FinalReleaseComObject(field5);
-                        field5 = null;
+                        Marshal.FinalReleaseComObject(htmlField);
+                        htmlField = null;
                     }
                 }
                 else
@@ -168,22 +168,22 @@ namespace PelmeVo.Classes
                 }
 
                 //Release Handles
-                if (field3 != null && Marshal.IsComObject(field3))
+                if (statusField != null && Marshal.IsComObject(statusField))
                 {
-                    Marshal.FinalReleaseComObject(field3);
-                    field3 = null;
+                    Marshal.FinalReleaseComObject(statusField);
+                    statusField = null;
                 }
 
-                if (field != null && Marshal.IsComObject(field))
+                if (errorNoField != null && Marshal.IsComObject(errorNoField))
                 {
-                    Marshal.FinalReleaseComObject(field);
-                    field = null;
+                    Marshal.FinalReleaseComObject(errorNoField);
+                    errorNoField = null;
                 }
 
-                if (field2 != null && Marshal.IsComObject(field2))
+                if (symNumberField != null && Marshal.IsComObject(symNumberField))
                 {
-                    Marshal.FinalReleaseComObject(field2);
-                    field2 = null;
+                    Marshal.FinalReleaseComObject(symNumberField);
+                    symNumberField = null;
                 }
 
                 if (fields != null && Marshal.IsComObject(fields))
@@ -192,10 +192,10 @@ namespace PelmeVo.Classes
                     fields = null;
                 }
 
-                if (mi2 != null && Marshal.IsComObject(mi2))
+                if (messageItem != null && Marshal.IsComObject(messageItem))
                 {
-                    Marshal.FinalReleaseComObject(mi2);
-                    mi2 = null;
+                    Marshal.FinalReleaseComObject(messageItem);
+                    messageItem = null;
                 }
             }
         }
