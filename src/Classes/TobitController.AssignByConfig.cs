@@ -208,7 +208,7 @@ namespace PelmeVo.Classes
                     //Sollen die Mails als Ausgang übernommen werden...
                     Invoker.ExecuteThreadSafe(_synchForm, () =>
                     {
-                        bu(mail);
+                        _newMailHandler(mail);
                     });
                 }
                 else

@@ -137,18 +137,18 @@ namespace PelmeVo.Classes
 
         public delegate void NewDavidMailsEventHandler(Mail mail);
 
-        private NewDavidMailsEventHandler bu;
+        private NewDavidMailsEventHandler _newMailHandler;
 
         private event NewDavidMailsEventHandler newMail
         {
             add
             {
-                bu += value;
+                _newMailHandler += value;
             }
 
             remove
             {
-                bu -= value;
+                _newMailHandler -= value;
             }
         }
 
