@@ -101,46 +101,46 @@ namespace PelmeVo
         //erstellt eine neue E-Mail, ruft Template auf, wenn vorhanden
         public IMail CreateMail(List<string> to, string addressID)
         {
-            IMail Mail = null;
-            bool retrievedMail = false;
+            IMail mail = null;
+            bool mailCreated = false;
             try
             {
                 // The controller reports success through its return value and delivers the new
                 // mail through the out parameter.
-                retrievedMail = _zalvedorController.CreateNewMailFromTemplate(to, addressID, out Mail);
+                mailCreated = _zalvedorController.CreateNewMailFromTemplate(to, addressID, out mail);
             }
             catch (Exception ex)
             {
                 Misc.Logger.Error("TSLFC => Fehler beim Erstellen der E-Mail", ex);
             }
-            // Covers both a false result and an exception, since retrievedMail stays false when
+            // Covers both a false result and an exception, since mailCreated stays false when
             // the call throws; any partly filled out value is discarded so the host never gets a
             // mail that failed to build.
-            if (!retrievedMail)
+            if (!mailCreated)
             {
                 MessageBox.Show("Die E-Mail konnte nicht erstellt werden.", "IxnoTo Link for cobra", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                Mail = null;
+                mail = null;
             }
             
-            return Mail;
+            return mail;
         }
 
         //löscht die angegebene E-Mail
         public void DeleteMail(IMail mail)
         {
-            bool retrievedMail = false;
+            bool mailDeleted = false;
             try
             {
                 // Both a false return and an exception lead to the same error box below; the
                 // method itself never signals failure to the caller.
-                retrievedMail = _zalvedorController.DeleteMail(mail);
+                mailDeleted = _zalvedorController.DeleteMail(mail);
             }
             catch (Exception ex)
             {
                 Misc.Logger.Error("TSLFC => Fehler beim Löschen einer E-Mail", ex);
             }
 
-            if (!retrievedMail)
+            if (!mailDeleted)
             {
                 MessageBox.Show("Die E-Mail konnte nicht aus David gelöscht werden.", "IxnoTo Link for cobra", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -149,17 +149,17 @@ namespace PelmeVo
         //zeigt die angegebene E-Mail an
         public void DisplayMail(IMail mail)
         {
-            bool retrievedMail = false;
+            bool mailDisplayed = false;
             try
             {
-                retrievedMail = _zalvedorController.OpenMail(mail);
+                mailDisplayed = _zalvedorController.OpenMail(mail);
             }
             catch (Exception ex)
             {
                 Misc.Logger.Error("TSLFC => Fehler beim Anzeigen einer E-Mail", ex);
             }
 
-            if (!retrievedMail)
+            if (!mailDisplayed)
             {
                 MessageBox.Show("Die E-Mail konnte nicht angezeigt werden.", "IxnoTo Link for cobra", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -316,13 +316,13 @@ namespace PelmeVo
         //gibt die E-Mail mit der definierten ID zurück
         public IMail GetMailByID(string mailID)
         {
-            Mail mmail = null;
+            Mail mail = null;
             bool retrievedMail = false;
             try
             {
                 // On a false result the out value is returned unchanged after the error box; on an
                 // exception it stays null.
-                retrievedMail = _zalvedorController.GetMailFromID(mailID, out mmail);
+                retrievedMail = _zalvedorController.GetMailFromID(mailID, out mail);
             }
             catch (Exception ex)
             {
@@ -332,7 +332,7 @@ namespace PelmeVo
             {
                 MessageBox.Show("Die E-Mail konnte nicht ausgelesen werden.", "IxnoTo Link for cobra", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            return mmail;
+            return mail;
         }
 
         // gibt die Konfiguration aus dem Control zurück
@@ -490,14 +490,14 @@ namespace PelmeVo
             get
             {
                 IMailFolders Folders = null;
-                bool formsFilled = false;
+                bool foldersRead = false;
                 try
                 {
                     Folders = _zalvedorController.ReadMainFolders();
                     Misc.Logger.Debug("MailClient.MailFolders => Fertig");
                     // Success means only that the read did not throw; a null result still counts
                     // as filled, shows no error and is returned as null.
-                    formsFilled = true;
+                    foldersRead = true;
 
                     if (Misc.Logger.IsDebugEnabled)
                     {
@@ -517,7 +517,7 @@ namespace PelmeVo
                 {
                     Misc.Logger.Error("TSLFC => Fehler beim Auslesen der Archivstruktur", ex);
                 }
-                if (!formsFilled)
+                if (!foldersRead)
                 {
                     MessageBox.Show("Die Archivstruktur konnte nicht ausgelesen werden.", "IxnoTo Link for cobra", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -531,7 +531,7 @@ namespace PelmeVo
         public Control CreateConfigControl(Cobra.Common.MailManager.Interfaces.Config config, string configs)
         {
             Misc.Logger.Info("TSLFC -> Erzeuge Dialog zur Konfiguration");
-            Control SContol = null;
+            Control configControl = null;
             try
             {
                 // System and user settings both get the same SystemConfig control; any other value
@@ -542,11 +542,11 @@ namespace PelmeVo
                         Misc.Logger.Debug("TSLFC -> System-Konfiguration");
                         // The field is passed by ref so the control can replace the configuration
                         // object, and the folder tree is read fresh each time a control is built.
-                        SContol = new SystemConfig(ref _configuration, _zalvedorController.ReadMainFolders(), _zalvedorController);
+                        configControl = new SystemConfig(ref _configuration, _zalvedorController.ReadMainFolders(), _zalvedorController);
                         break;
                     case Cobra.Common.MailManager.Interfaces.Config.UserSettings:
                         Misc.Logger.Debug("TSLFC -> Benutzer-Konfiguration");
-                        SContol = new SystemConfig(ref _configuration, _zalvedorController.ReadMainFolders(), _zalvedorController);
+                        configControl = new SystemConfig(ref _configuration, _zalvedorController.ReadMainFolders(), _zalvedorController);
                         break;
                 }
             }
@@ -555,7 +555,7 @@ namespace PelmeVo
                 MessageBox.Show("Es ist ein Fehler beim Erstellen der Konfigurationsoberfläche aufgetreten.", "IxnoTo Link for cobra", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Misc.Logger.Error("TSLFC -> Fehler beim Erstellen des Controls für die Konfiguration", ex);
             }
-            return SContol;
+            return configControl;
         }
     }
 }
