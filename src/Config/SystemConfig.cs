@@ -1155,7 +1155,7 @@ namespace PelmeVo.Config
                     // unlike the one created by TransferAutoInbox_CheckedChanged.
                     if (!configuration.AutoTransferConfigurations.ContainsKey("Eingang"))
                     {
-                        var ac = new AutoTransferConfiguration
+                        var conf = new AutoTransferConfiguration
                         {
                             CheckBCC = false,
                             CheckCC = false,
@@ -1163,7 +1163,7 @@ namespace PelmeVo.Config
                             ZalvedorArchiveID = string.Empty,
                             ZalvedorArchivePath = "Eingang",
                         };
-                        configuration.AutoTransferConfigurations.Add("Eingang", ac);
+                        configuration.AutoTransferConfigurations.Add("Eingang", conf);
                     }
 
                     ListTransferFolders.Items.Add(AutoTransferConfiguration.Deserialization(
@@ -1174,7 +1174,7 @@ namespace PelmeVo.Config
                 {
                     if (!configuration.AutoTransferConfigurations.ContainsKey("Ausgang"))
                     {
-                        var ac = new AutoTransferConfiguration
+                        var conf = new AutoTransferConfiguration
                         {
                             CheckBCC = false,
                             CheckCC = false,
@@ -1182,7 +1182,7 @@ namespace PelmeVo.Config
                             ZalvedorArchiveID = string.Empty,
                             ZalvedorArchivePath = "Ausgang",
                         };
-                        configuration.AutoTransferConfigurations.Add("Ausgang", ac);
+                        configuration.AutoTransferConfigurations.Add("Ausgang", conf);
                     }
 
                     ListTransferFolders.Items.Add(AutoTransferConfiguration.Deserialization(
@@ -1194,7 +1194,7 @@ namespace PelmeVo.Config
                 // outgoing contact type.
                 if (!configuration.AutoTransferConfigurations.ContainsKey("E-Mail versand"))
                 {
-                    var ac = new AutoTransferConfiguration
+                    var conf = new AutoTransferConfiguration
                     {
                         CobraContactType = CobraContactTyp.Ausgang,
                         AskBeforeTransfer = false,
@@ -1206,7 +1206,7 @@ namespace PelmeVo.Config
                         ZalvedorArchivePath = "E-Mail versand",
                         TransferOnlyForAllAddresses = false,
                     };
-                    configuration.AutoTransferConfigurations.Add("E-Mail versand", ac);
+                    configuration.AutoTransferConfigurations.Add("E-Mail versand", conf);
                 }
 
                 ListTransferFolders.Items.Add(AutoTransferConfiguration.Deserialization(
